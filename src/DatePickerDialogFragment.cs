@@ -1,0 +1,27 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+
+namespace TelleTia.Android
+{
+	public class DatePickerDialogFragment : DialogFragment
+	{
+		readonly Context _context;
+		DateTime _date;
+		readonly DatePickerDialog.IOnDateSetListener _listener;
+
+		public DatePickerDialogFragment(Context context, DateTime date, DatePickerDialog.IOnDateSetListener listener) 
+		{
+			_context = context;
+			_date = date;
+			_listener = listener;
+		}
+
+		public override Dialog OnCreateDialog(Bundle savedInstanceState)
+		{
+			var dialog = new DatePickerDialog(_context, _listener, _date.Year, _date.Month - 1, _date.Day);
+			return dialog;
+		}
+	}
+}

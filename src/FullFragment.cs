@@ -1,0 +1,76 @@
+using System;
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using Android.Widget;
+
+namespace TelleTia.Android
+{
+	class FullFragment : Fragment
+	{
+		private Button nextButton;
+		private EditText tbPhoneNumber;
+		private EditText tbUserName;
+		private DatePicker datePicker;
+		private TimePicker timePicker;
+		private Button dateButton;
+		private DateTime date;
+		public static string selectedTime;
+
+
+
+		public FullFragment()
+		{
+		}
+
+		public override void OnCreate (Bundle savedInstanceState)
+		{
+			base.OnCreate (savedInstanceState);
+		}
+		const int DATE_DIALOG_ID = 0;
+		public override View OnCreateView (LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+		{
+			base.OnCreateView (inflater, container, savedInstanceState);
+			var view = inflater.Inflate (Resource.Layout.profileFull, container, false);
+			nextButton = view.FindViewById<Button>(Resource.Id.btnNext);
+			tbPhoneNumber = view.FindViewById<EditText> (Resource.Id.tbPhoneFull);
+			tbUserName = view.FindViewById<EditText> (Resource.Id.tbNameFull);
+			tbPhoneNumber.Text = GetData.getNumber ();
+			tbUserName.Text = GetData.getName ();
+			nextButton.Click += delegate {
+				if(tbUserName.Text == string.Empty)
+				{
+					var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
+					Dialog.SetMessage ("Please enter a name.");
+					Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+					});
+					Dialog.Create ().Show ();
+
+				} else if (tbPhoneNumber.Text.Length < 10 || tbPhoneNumber.Text.Length > 10) {
+					var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
+					Dialog.SetMessage ("Your phone number must be 10 digits long.(please include area code)");
+					Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+					});
+					Dialog.Create ().Show ();
+				} else {
+					FullCreateActivity.fullPassengerName = tbUserName.Text;
+					FullCreateActivity.fullPassengerNumber = tbPhoneNumber.Text;
+
+					selectedTime = datePicker.Year + "-" + (datePicker.Month + 1) + "-" + datePicker.DayOfMonth + " " + timePicker.CurrentHour + ":" + timePicker.CurrentMinute;
+					FullCreateActivity.fullPUTime = DateTime.SpecifyKind(DateTime.Parse(selectedTime), DateTimeKind.Local).ToLocalTime().RoundUp(TimeSpan.FromMinutes(-5));
+					var myIntent = new Intent (global::Android.App.Application.Context, typeof(Full2Activity));
+					StartActivity (myIntent);
+				}
+			};		
+
+			return view;
+		}			
+		void UpdateDisplay()
+		{
+
+
+		}
+	}
+}

@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Text;
+using System.Threading;
+using System.Linq;
+using System.Net;
+using Android.App;
+using Android.Locations;
+using Android.OS;
+using Android.Widget;
+using Android.Views;
+using Android.Content.PM;
+using Android.Content;
+using Android.Provider;
+using Android.Text;
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
+using Android.Graphics;
+
+namespace TelleTia.Android
+{
+	[Activity (Label = "ezTaxi", MainLauncher = false, Icon = "@drawable/icon", ScreenOrientation = ScreenOrientation.Portrait)]			
+	public class ReviewActivity : Activity
+	{
+		private Button submitButton;		
+		private Button backButton;
+		private RatingBar ratingBar1;
+		private RatingBar ratingBar2;
+		private EditText tbComments;
+		
+		/// <summary>
+		/// Static ride identifiers set before this screen opens; only rid is sent with the review.
+		/// </summary>
+		public static string vid;
+		public static string rid;
+		
+		
+		protected override void OnCreate (Bundle bundle)
+		{
+			base.OnCreate (bundle);
+			 
+			SetContentView (Resource.Layout.Review);	  
+			backButton = FindViewById<Button> (Resource.Id.facecard_button_back);
+			submitButton = FindViewById<Button> (Resource.Id.review_button_submit);		
+			ratingBar1 = FindViewById<RatingBar>(Resource.Id.review_rb_driverRating);
+			ratingBar2 = FindViewById<RatingBar>(Resource.Id.review_rb_carRating);
+			tbComments = FindViewById<EditText>(Resource.Id.review_et_comments);
+			
+			backButton.Click += delegate {
+				Finish();				
+			};
+			
+			submitButton.Click += (object sender, EventArgs e) => {	
+				// Posting happens on a worker thread so the network call does not block the UI;
+				// dialogs and hiding the progress dialog are marshalled back with RunOnUiThread.
+				ProgressDialog progressDialog = ProgressDialog.Show (this, "Please Wait", "Posting Review...", true);
+			
+				new Thread (new ThreadStart (delegate {
+					WebRequest request;
+					WebResponse response;
+					StreamReader sRead;
+					
+					StringBuilder sbl = new StringBuilder();
+					
+					string url = "https://connect.example/Review.aspx?";
+					sbl.Append(url);
+					sbl.Append("&r=" + QueryValue(rid));
+								
+					sbl.Append("&u=" + QueryValue(LoginActivity.loggedinUser));
+					// Ratings are read from the views on the worker thread.
+					sbl.Append("&dr=" + QueryValue(ratingBar1.Rating.ToString()));
+					sbl.Append("&cr=" + QueryValue(ratingBar2.Rating.ToString()));
+					sbl.Append("&c=" + QueryValue(tbComments.Text.Trim()));
+		
+					request = WebRequest.Create(sbl.ToString());
+
+					response = request.GetResponse();
+					var left = response.GetResponseStream();
+
+					sRead = new StreamReader(left);
+
+					string outtie = sRead.ReadToEnd();
+					sRead.Close();
+					response.Close();	
+											
+					// Success is detected only by this exact phrase in the response body; anything
+					// else shows the retry message.
+					if (outtie.Contains("Review Posted!")){
+						AlertDialog.Builder builder = new AlertDialog.Builder(this);
+						builder.SetMessage("Thank you! Your review has been posted!");
+						builder.SetNeutralButton("OK", delegate {
+						return;
+						});
+						this.RunOnUiThread(() => {builder.Create().Show();});
+						
+						// Both flags are set so either status screen stops offering a review.
+						StatusActivity.isReviewed = true;
+						StatusFragment.isReviewed = true;
+						
+						Finish();
+						
+					}else {
+						AlertDialog.Builder builder = new AlertDialog.Builder(this);
+						builder.SetMessage("Sorry, could not post your review. Please try again later.");
+						builder.SetNeutralButton("OK", delegate {
+						return;
+						});
+						this.RunOnUiThread(() => {builder.Create().Show();});
+					}
+					this.RunOnUiThread(() => {progressDialog.Hide();});
+				})).Start ();
+			};
+	
+		}
+		
+		/// <summary>
+		/// Escapes any value for a query string; null becomes empty.
+		/// </summary>
+		private static string QueryValue(object value)
+		{
+			return Uri.EscapeDataString(Convert.ToString(value) ?? string.Empty);
+		}
+		
+		
+	}
+}

@@ -1,0 +1,566 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+using Android.App;
+using Android.Content;
+using Android.Content.PM;
+using Android.Gms.Common;
+using Android.Graphics;
+using Android.OS;
+using Android.Preferences;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using Android.Gms.Maps;
+using Android.Gms.Maps.Model;
+using System.Threading;
+using System.IO;
+using System.Net;
+
+namespace TelleTia.Android
+{
+    public class StatusFragment : Fragment
+    {
+        GoogleMap statusMap;
+        MapFragment statusMapFragment;
+        public static string sRid;
+        public static string sPhone;
+        public static bool fromOrder;
+        static string cancelMessage;
+        Button btnReturn, btnCancel, btnDriver, btnReview;
+        EditText textInput;
+        LatLng startLocation = new LatLng(38.5342, -77.0211);
+        public static bool isReviewed;
+        static string vid;
+        static Timer timer;
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+        }
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container,
+             Bundle savedInstanceState)
+        {
+            base.OnCreateView(inflater, container, savedInstanceState);
+
+            try
+            {
+                View v = inflater.Inflate(Resource.Layout.StatusFragment, container, false);
+                InitMapFragment();
+                btnReturn = v.FindViewById<Button>(Resource.Id.backButton2);
+                btnCancel = v.FindViewById<Button>(Resource.Id.cancelButton);
+                btnDriver = v.FindViewById<Button>(Resource.Id.driverButton);
+                btnReview = v.FindViewById<Button>(Resource.Id.reviewButton);
+                textInput = v.FindViewById<EditText>(Resource.Id.EditText1);
+
+                if (LoginActivity.language == "spanish")
+                {
+                    btnReturn.Text = "Retorno";
+                    btnCancel.Text = "Cancelar Orden";
+                    btnReview.Text = "Criticar Viaje";
+                    btnDriver.Text = "Ver Chofer";
+                }
+
+                btnDriver.Click += (d, e) =>
+                    {
+
+                        Intent activity = new Intent(Application.Context, typeof(FaceCard));
+                        StartActivity(activity);
+                    };
+
+                btnReview.Click += (d, e) => 
+                {
+                    ReviewActivity.rid = sRid;
+                    Intent activity = new Intent(Application.Context, typeof(ReviewActivity));
+                    StartActivity(activity);
+                };
+                btnCancel.Click += (d, e) =>
+                    {
+                        AlertDialog.Builder builder;
+                        builder = new AlertDialog.Builder(this.Activity);
+                        // cancelMessage is set by loadData from the last polled status. Until the
+                        // first poll has finished it is null, and the dialog shows no message.
+                        builder.SetMessage(cancelMessage);
+                        // The cancel request runs synchronously in the dialog handler, on the UI
+                        // thread. The reply body is read but not checked. The text only says
+                        // cancelling, and the next status poll shows the result.
+                        builder.SetPositiveButton("Yes", new EventHandler<DialogClickEventArgs>((sender, ev) =>
+                            {
+                                WebRequest req;
+                                WebResponse rsp;
+                                StreamReader rdr;
+                                StringBuilder sb = new StringBuilder();
+                                Stream strm;
+                                string uri = "https://dispatch.example/cancel.aspx?";
+                                sb.Append(uri);
+                                sb.Append("&r=" + sRid);
+
+
+                                req = WebRequest.Create(sb.ToString());
+                                rsp = req.GetResponse();
+
+                                strm = rsp.GetResponseStream();
+                                rdr = new StreamReader(strm);
+                                String page = rdr.ReadToEnd();
+                                rdr.Close();
+                                rsp.Close();
+                                if (LoginActivity.language == "spanish")
+                                {
+                                    textInput.Text = "Cancelando orden...";
+                                }
+                                else
+                                {
+                                    textInput.Text = "Cancelling order...";
+                                }
+                            }));
+                        builder.SetNegativeButton("No", new EventHandler<DialogClickEventArgs>((sender, ev) =>
+                            {
+                            }));
+                        builder.Create().Show();
+                    };
+
+
+                // fromOrder is set by other screens. When it is false, sRid comes from the most
+                // recent order, so OnResume has an id to poll.
+                if (!fromOrder)
+                {
+
+
+                    // getRecentOrder is called twice, so both calls must return the same value for
+                    // the check to hold.
+                    if (GetData.getRecentOrder() != null)
+                    {
+                        sRid = GetData.getRecentOrder();
+                    }
+                    else
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "Ordenes no han sido encontradas parra hoy día. Favor de ingresar orden nueva.";
+                        }
+                        else
+                        {
+                            textInput.Text = "No orders found for today. Please enter a new order.";
+                        }
+                        btnCancel.Visibility = ViewStates.Invisible;
+                    }
+                }
+
+                
+                return v;
+            }
+            catch (Exception e)
+            {
+                return null;
+            }
+        }
+
+
+        private void callBack(object state)
+        {
+
+
+            loadData();
+
+
+        }
+
+        private void loadData()
+        {
+
+
+            // The whole body, including the blocking web request, runs on the UI thread. It is
+            // posted there because the timer callback runs on a pool thread and the views may only
+            // be touched from the UI thread.
+            Activity.RunOnUiThread(() =>
+            {
+
+
+                // Any failure here shows the "reconnecting" text, including a missing field code
+                // or unparsable coordinates. The next timer tick then tries again.
+                try
+                {
+                    WebRequest req;
+                    WebResponse rsp;
+                    StreamReader rdr;
+                    StringBuilder sb = new StringBuilder();
+                    Stream strm;
+                    string uri = "https://dispatch.example/orderdetails.aspx?";
+                    sb.Append(uri);
+
+                    sb.Append("id=" + sRid);
+
+
+                    req = WebRequest.Create(sb.ToString());
+                    rsp = req.GetResponse();
+
+                    strm = rsp.GetResponseStream();
+                    rdr = new StreamReader(strm);
+                    String page = rdr.ReadToEnd();
+                    rdr.Close();
+                    rsp.Close();
+
+
+                    // The reply is read as a chain of codes in this order: PA:, PT:, ST:, CN:,
+                    // CL:, ED:. Each field ends where the next code starts, so reordering these
+                    // calls changes nothing, but reordering the reply breaks them.
+                    String pa = getData(page, "PA:", "PT:");
+                    String pt = getData(page, "PT:", "ST:");
+                    String s = getData(page, "ST:", "CN:");
+                    String c = getData(page, "CN:", "CL:");
+                    String cord = getData(page, "CL:", "ED:");
+                    double cLat = 0;
+                    double cLong = 0;
+
+
+
+                    if (s == "I")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "Ningún taxi ha sido asignado a tu orden todavía";
+                            cancelMessage = "Si deseas cancelar tu orden, presiona sí. No se te cargara una cuota de cancelación en este momento.";
+                        }
+                        else
+                        {
+                            textInput.Text = "No cab has been assigned to your order yet.";
+                            cancelMessage = "If you wish to cancel your order tap yes. You will not be charged a cancellation fee at this time.";
+                        }
+                        btnCancel.Visibility = ViewStates.Visible;
+                        btnReview.Visibility = ViewStates.Invisible;
+                    }
+                    else if (s == "A")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+
+                            textInput.Text = "Actualmente ubicando al taxi más cerca a tu locación.";
+                            cancelMessage = "Si deseas cancelar tu orden, presiona sí. No se te cargara una cuota de cancelación en este momento.";
+                        }
+                        else
+                        {
+                            textInput.Text = "Currently searching for the closest available cab to your location.";
+                            cancelMessage = "If you wish to cancel your order tap yes. You will not be charged a cancellation fee at this time.";
+                        }
+                        btnCancel.Visibility = ViewStates.Visible;
+                        btnReview.Visibility = ViewStates.Invisible;
+                    }
+                    else if (s == "Q")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "Esta orden ha sido cancelada.";
+                        }
+                        else
+                        {
+                            textInput.Text = "This order has been cancelled.";
+                        }
+
+                        btnCancel.Visibility = ViewStates.Invisible;
+                        btnReview.Visibility = ViewStates.Invisible;
+                        btnDriver.Visibility = ViewStates.Invisible;
+                    }
+                    else if (s == "H")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "El taxi más cercano a tu locación ha sido ubicado y será despachado corta mente.";
+                            cancelMessage = "Un taxi ha sido ubicado para tu orden. Si deseas cancelar ahora presiona sí. La tarjeta enlazada con tu será cargada una cuota de cancelación de $5.";
+                        }
+                        else
+                        {
+                            textInput.Text = "The closest cab to your location has been located and will be dispatched shortly.";
+                            cancelMessage = "A cab has been found for your order. If you wish to cancel now tap yes. The card linked to your account will be charged a $5 cancellation fee.";
+                        }
+
+                        btnCancel.Visibility = ViewStates.Visible;
+                        btnReview.Visibility = ViewStates.Invisible;
+                    }
+                    else if (s == "J")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "¡Tú taxi ha sido despachado! Está en camino a tu locación. El número de tu taxi es: " + c;
+                            cancelMessage = "Un taxi ha sido ubicado para tu orden. Si deseas cancelar ahora presiona sí. La tarjeta enlazada con tu será cargada una cuota de cancelación de $5.";
+                        }
+                        else
+                        {
+                            textInput.Text = "Your cab has been dispatched! It is on its way to your location. Your cab's number is: " + c;
+                            cancelMessage = "A cab has been dispatched to your location. If you wish to cancel tap yes. The card linked to your account will be charged a $5 cancellation fee.";
+                        }
+
+                        btnCancel.Visibility = ViewStates.Visible;
+                        btnReview.Visibility = ViewStates.Invisible;
+                        // cord is expected as "lat, long". cordLong keeps the ", " and everything
+                        // after it, so the difference in lengths gives the latitude's length.
+                        // Example: "38.5, -77.0" has length 11 and ", -77.0" has length 7, so
+                        // latitude is the first 4 characters, "38.5". With no ", " in cord,
+                        // IndexOf returns -1 and Substring throws.
+                        String cordLat = cord.Substring(0);
+                        String cordLong = cord.Substring(cord.IndexOf(", "));
+
+                        cLat = Convert.ToDouble(cord.Substring(0, cordLat.Length - cordLong.Length));
+                        // The +2 skips the comma and the space after it.
+                        cLong = Convert.ToDouble(cord.Substring(cord.IndexOf(", ") + 2));
+
+                        btnDriver.Visibility = ViewStates.Visible;
+                        FaceCard.fcVid = c;
+                        LatLng locationCenter = new LatLng(cLat, cLong);
+                        CameraPosition.Builder builder = CameraPosition.InvokeBuilder();
+                        builder.Target(locationCenter);
+                        builder.Zoom(12);
+                        // Only the dispatched state sets bearing 155. The in-ride state uses 0.
+                        builder.Bearing(155);
+                        builder.Tilt(10);
+                        CameraPosition cameraPosition = builder.Build();
+                        CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition(cameraPosition);
+                        // The map is looked up again on every tick instead of reusing statusMap.
+                        // mf.Map can be null, for example before the map is ready, and then the
+                        // camera and marker are skipped for this tick.
+                        MapFragment mf = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
+                        GoogleMap map = mf.Map;
+                        MarkerOptions heremarker = new MarkerOptions();
+                        heremarker.SetPosition(locationCenter);
+                        heremarker.SetTitle("Cab Number: "+c);
+                        if (map != null)
+                        {
+                            map.MoveCamera(cameraUpdate);
+                            // A new marker is added on every ten-second tick without removing the
+                            // old ones.
+                            map.AddMarker(heremarker);
+                        }
+                    }
+                    else if (s == "L")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "Disfruta tu paseo, y ten un viaje seguro!";
+                        }
+                        else
+                        {
+                            textInput.Text = "Enjoy the Ride, and have a safe trip!";
+                        }
+
+                        btnCancel.Visibility = ViewStates.Invisible;
+                        btnReview.Visibility = ViewStates.Invisible;
+                        // Same "lat, long" parsing as in the dispatched state.
+                        String cordLat = cord.Substring(0);
+                        String cordLong = cord.Substring(cord.IndexOf(", "));
+
+                        cLat = Convert.ToDouble(cord.Substring(0, cordLat.Length - cordLong.Length));
+                        cLong = Convert.ToDouble(cord.Substring(cord.IndexOf(", ") + 2));
+
+
+                        btnReview.Visibility = ViewStates.Invisible;
+                        btnDriver.Visibility = ViewStates.Visible;
+                        FaceCard.fcVid = c;
+                        LatLng locationCenter = new LatLng(cLat, cLong);
+                        CameraPosition.Builder builder = CameraPosition.InvokeBuilder();
+                        builder.Target(locationCenter);
+                        builder.Zoom(12);
+                        builder.Bearing(0);
+                        builder.Tilt(10);
+                        CameraPosition cameraPosition = builder.Build();
+                        CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition(cameraPosition);
+                        MapFragment mf = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
+                        GoogleMap map = mf.Map;
+                        MarkerOptions heremarker = new MarkerOptions();
+                        heremarker.SetPosition(locationCenter);
+                        heremarker.SetTitle("Cab Number: "+c);
+                        if (map != null)
+                        {
+                            map.MoveCamera(cameraUpdate);
+                            map.AddMarker(heremarker);
+                        }
+                    }
+                    else if (s == "O")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "¡Tu orden ha sido completada, gracias por elegir renviZo!";
+                        }
+                        else
+                        {
+                            textInput.Text = "Your order has been completed, thank you for choosing renviZo!";
+                        }
+                        // Once isReviewed is set, the review button stays hidden on later ticks
+                        // for the completed order.
+                        if (isReviewed == false)
+                        {
+                            btnReview.Visibility = ViewStates.Visible;
+                            vid = c;
+                        }
+                        else
+                        {
+                            btnReview.Visibility = ViewStates.Invisible;
+                        }
+
+                        btnCancel.Visibility = ViewStates.Invisible;
+                        btnDriver.Visibility = ViewStates.Invisible;
+                    }
+                    else if (s == "F")
+                    {
+                        if (LoginActivity.language == "spanish")
+                        {
+                            textInput.Text = "Tu taxi llego a tu locacion pero fue incapaz de localizarte. Por favor llama ###-###-#### para mas asistencia.";
+                        }
+                        else
+                        {
+                            textInput.Text = "Your cab arrived at your location but was unable to locate you. please call ###-###-#### for more assitance.";
+                        }
+                        btnCancel.Visibility = ViewStates.Invisible;
+                        btnReview.Visibility = ViewStates.Invisible;
+                        btnDriver.Visibility = ViewStates.Invisible;
+                    }
+                    else
+                    {
+
+                        btnReview.Visibility = ViewStates.Invisible;
+                        btnCancel.Visibility = ViewStates.Invisible;
+                        btnDriver.Visibility = ViewStates.Invisible;
+                    }
+                }
+                catch (Exception e)
+                {
+                    if (LoginActivity.language == "spanish")
+                    {
+                        textInput.Text = "No hay respuesta del servidor. reconectando...";
+                    }
+                    else
+                    {
+                        textInput.Text = "No response from server. reconnecting.... ";
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Returns the text between startCode and endCode, assuming every code is exactly three
+        /// characters long. Example: response "PA:12PT:x" with codes "PA:" and "PT:" gives
+        /// startresp "PA:12PT:x" (9), endresp "PT:x" (4), so the length is 9-3-4=2 and the result
+        /// is "12". If either code is missing, IndexOf returns -1 and Substring throws.
+        /// </summary>
+        private string getData(string response, string startCode, string endCode)
+        {
+            String defString = string.Empty;
+            String startresp = string.Empty;
+            String endresp = string.Empty;
+
+            startresp = response.Substring(response.IndexOf(startCode));
+            endresp = response.Substring(response.IndexOf(endCode));
+
+            // Skips the three-character start code, then keeps everything up to where endCode
+            // begins. endCode must come after startCode, or the length goes negative and Substring
+            // throws.
+            defString = response.Substring(response.IndexOf(startCode) + 3, startresp.Length - 3 - endresp.Length);
+
+            return defString;
+        }
+
+
+        public override void OnPause()
+        {
+
+            base.OnPause();
+            // Disposal errors are swallowed, for example when timer is still null because OnResume
+            // never created one.
+            try
+            {
+                timer.Dispose();
+            }
+            catch (Exception e)
+            {
+
+            }
+        }
+
+
+
+        /// <summary>
+        /// Polling starts only while the screen is visible. It fires immediately and then every
+        /// 10000 ms, that is every ten seconds. OnPause disposes of the timer so that ticks stop
+        /// while the screen is hidden.
+        /// </summary>
+        public override void OnResume()
+        {
+
+            base.OnResume();
+            // Schedule the task manually to Resume Timer.
+            if (sRid != string.Empty && sRid != null)
+            {
+                // timer is static, so a fresh one replaces the reference on each resume. It relies
+                // on OnPause having disposed of the previous one.
+                timer = new System.Threading.Timer(callBack, null, 0, 10000);
+
+            }
+            else
+            {
+                if (LoginActivity.language == "spanish")
+                {
+                    textInput.Text = "Ordenes no han sido enctonradas parra hoy dia. Favor de ingresar orden nueva.";
+                }
+                else
+                {
+                    textInput.Text = "No current order found. please create a new order.";
+                }
+                btnCancel.Visibility = ViewStates.Invisible;
+            }
+
+        }
+
+
+        /// <summary>
+        /// The map fragment is added only if none is registered yet, so a map that survived
+        /// re-creation is not added twice.
+        /// </summary>
+        public void InitMapFragment()
+        {
+            statusMapFragment = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
+
+            if (statusMapFragment == null)
+            {
+                GoogleMapOptions mapOptions = new GoogleMapOptions()
+                .InvokeMapType(GoogleMap.MapTypeNormal)
+                .InvokeZoomControlsEnabled(true);
+                FragmentTransaction fragTx = FragmentManager.BeginTransaction();
+                statusMapFragment = MapFragment.NewInstance(mapOptions);
+                fragTx.Add(Resource.Id.map, statusMapFragment, "map");
+                fragTx.Commit();
+                // The map is read right after Commit, which does not run immediately, so statusMap
+                // can still be null here.
+                statusMap = statusMapFragment.Map;
+            }
+        }
+        /// <summary>
+        /// The map fragment is removed when this view is torn down, so the next OnCreateView adds a
+        /// fresh one and does not find a stale fragment under Resource.Id.map.
+        /// </summary>
+        public override void OnDestroyView()
+        {
+            base.OnDestroyView();
+            MapFragment f = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
+            if (f != null)
+                FragmentManager.BeginTransaction().Remove(f).Commit();
+        }
+
+    }
+
+
+
+
+
+
+
+
+
+
+
+
+
+    public class FragmentTabListener
+    {
+    }
+}
