@@ -10,7 +10,6 @@ using Android.Locations;
 using Android.Util;
 using Android.Content.PM;
 using Android.Graphics;
-using TelleTia.Android.Services;
 using Android.Telephony;
 
 namespace TelleTia.Android {
@@ -122,7 +121,7 @@ namespace TelleTia.Android {
             {
                 cmd.CommandText = "UPDATE Profile set password = @password where username = @username";
                 cmd.Parameters.AddWithValue("@username", LoginActivity.loggedinUser);
-                cmd.Parameters.AddWithValue("@password", tbNewPassword.Text);
+                cmd.Parameters.AddWithValue("@password", GetData.Encrypt(tbNewPassword.Text));
                 try {
                     cmd.ExecuteNonQuery();
                     conn.Close();

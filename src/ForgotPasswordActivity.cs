@@ -10,7 +10,6 @@ using Android.Locations;
 using Android.Util;
 using Android.Content.PM;
 using Android.Graphics;
-using TelleTia.Android.Services;
 using Android.Telephony;
 
 namespace TelleTia.Android {

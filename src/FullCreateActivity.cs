@@ -151,10 +151,10 @@ namespace TelleTia.Android
 						builder.Append ("&d=" + Uri.EscapeDataString (doAddress ?? string.Empty));
 						builder.Append ("&r=" + Uri.EscapeDataString (additionalRequests ?? string.Empty));
 						builder.Append ("&u=" + Uri.EscapeDataString (LoginActivity.loggedinUser ?? string.Empty));
-						if (formOfPayment == "Credit Card") {
+						if (formOfPayment == "Card" || formOfPayment == "Tarjeta") {
 							builder.Append ("&c=" + GetData.Encrypt (ccnum + "," + expdate + "," + cvv));
 						}
-						builder.Append ("&vt=" + Uri.EscapeDataString (Full2Activity.vehicleType ?? string.Empty));
+						builder.Append ("&vt=" + Uri.EscapeDataString (vehicleType ?? string.Empty));
 						builder.Append ("&pc=" + Uri.EscapeDataString (promoCode ?? string.Empty));
 						request = WebRequest.Create (builder.ToString ());
 						response = request.GetResponse ();

@@ -59,7 +59,7 @@ namespace TelleTia.Android
 					FullCreateActivity.fullPassengerNumber = tbPhoneNumber.Text;
 
 					selectedTime = datePicker.Year + "-" + (datePicker.Month + 1) + "-" + datePicker.DayOfMonth + " " + timePicker.CurrentHour + ":" + timePicker.CurrentMinute;
-					FullCreateActivity.fullPUTime = DateTime.SpecifyKind(DateTime.Parse(selectedTime), DateTimeKind.Local).ToLocalTime().RoundUp(TimeSpan.FromMinutes(-5));
+					FullCreateActivity.fullPUTime = GetData.RoundUp(DateTime.SpecifyKind(DateTime.Parse(selectedTime), DateTimeKind.Local).ToLocalTime(), TimeSpan.FromMinutes(-5));
 					var myIntent = new Intent (global::Android.App.Application.Context, typeof(Full2Activity));
 					StartActivity (myIntent);
 				}

@@ -81,7 +81,7 @@ namespace TelleTia.Android
 
 			// Single-choice mode lets the list mark the chosen vehicle. The selection is stored
 			// through ItemClick, not read back from the list.
-			listview1.Adapter = new ArrayAdapter(this.Activity, Android.Resource.Layout.SimpleListItemSingleChoice, GetData.vehicleTypes());
+			listview1.Adapter = new ArrayAdapter(this.Activity, global::Android.Resource.Layout.SimpleListItemSingleChoice, GetData.vehicleTypes());
 			listview1.ChoiceMode = ChoiceMode.Single;
 
 			listview1.ItemClick += listview_ItemClick;

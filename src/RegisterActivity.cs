@@ -50,6 +50,8 @@ namespace TelleTia.Android
 			rg1 = FindViewById<RadioGroup> (Resource.Id.radios);
 			rb1 = FindViewById<RadioButton> (Resource.Id.eng);
 			rb2 = FindViewById<RadioButton> (Resource.Id.span);
+			rb1.Click += new EventHandler(RadioButtonClick);
+			rb2.Click += new EventHandler(RadioButtonClick);
 
 
 			// When cancel button is clicked

@@ -1162,6 +1162,30 @@ namespace TelleTia.Android {
 			
 			// aapt resource value: 0x7f020094
 			public const int themeColor = 2130837652;
+			
+			// aapt resource value: 0x7f020095
+			public const int orders = 2130837653;
+			
+			// aapt resource value: 0x7f020096
+			public const int orders_on = 2130837654;
+			
+			// aapt resource value: 0x7f020097
+			public const int profile = 2130837655;
+			
+			// aapt resource value: 0x7f020098
+			public const int profile_on = 2130837656;
+			
+			// aapt resource value: 0x7f020099
+			public const int quick = 2130837657;
+			
+			// aapt resource value: 0x7f02009a
+			public const int quick_on = 2130837658;
+			
+			// aapt resource value: 0x7f02009b
+			public const int status = 2130837659;
+			
+			// aapt resource value: 0x7f02009c
+			public const int status_on = 2130837660;
 		}
 		
 		public partial class Id {
@@ -1715,6 +1739,333 @@ namespace TelleTia.Android {
 			
 			// aapt resource value: 0x7f0b0025
 			public const int wrap_content = 2131427365;
+			
+			// aapt resource value: 0x7f0b00b5
+			public const int EditText1 = 2131427509;
+			
+			// aapt resource value: 0x7f0b00b6
+			public const int Statusmap = 2131427510;
+			
+			// aapt resource value: 0x7f0b00b7
+			public const int addaddress_button_add = 2131427511;
+			
+			// aapt resource value: 0x7f0b00b8
+			public const int addaddress_et_address = 2131427512;
+			
+			// aapt resource value: 0x7f0b00b9
+			public const int addaddress_mf_map = 2131427513;
+			
+			// aapt resource value: 0x7f0b00ba
+			public const int backButton = 2131427514;
+			
+			// aapt resource value: 0x7f0b00bb
+			public const int backButton2 = 2131427515;
+			
+			// aapt resource value: 0x7f0b00bc
+			public const int btnCanOrder = 2131427516;
+			
+			// aapt resource value: 0x7f0b00bd
+			public const int btnCancelQuickOrder = 2131427517;
+			
+			// aapt resource value: 0x7f0b00be
+			public const int btnChange = 2131427518;
+			
+			// aapt resource value: 0x7f0b00bf
+			public const int btnConfirmQuickOrder = 2131427519;
+			
+			// aapt resource value: 0x7f0b00c0
+			public const int btnFullBack = 2131427520;
+			
+			// aapt resource value: 0x7f0b00c1
+			public const int btnFullConfirm = 2131427521;
+			
+			// aapt resource value: 0x7f0b00c2
+			public const int btnSignIn = 2131427522;
+			
+			// aapt resource value: 0x7f0b00c3
+			public const int btnUpdateCard = 2131427523;
+			
+			// aapt resource value: 0x7f0b00c4
+			public const int buttonNext = 2131427524;
+			
+			// aapt resource value: 0x7f0b00c5
+			public const int cancelButton = 2131427525;
+			
+			// aapt resource value: 0x7f0b00c6
+			public const int cashButton = 2131427526;
+			
+			// aapt resource value: 0x7f0b00c7
+			public const int changecardButton = 2131427527;
+			
+			// aapt resource value: 0x7f0b00c8
+			public const int confirmPassword = 2131427528;
+			
+			// aapt resource value: 0x7f0b00c9
+			public const int cpCancelButton = 2131427529;
+			
+			// aapt resource value: 0x7f0b00ca
+			public const int cpConfirmPassword = 2131427530;
+			
+			// aapt resource value: 0x7f0b00cb
+			public const int cpNewPassword = 2131427531;
+			
+			// aapt resource value: 0x7f0b00cc
+			public const int cpOldPassword = 2131427532;
+			
+			// aapt resource value: 0x7f0b00cd
+			public const int cpSaveButton = 2131427533;
+			
+			// aapt resource value: 0x7f0b00ce
+			public const int driverButton = 2131427534;
+			
+			// aapt resource value: 0x7f0b00cf
+			public const int email = 2131427535;
+			
+			// aapt resource value: 0x7f0b00d0
+			public const int eng = 2131427536;
+			
+			// aapt resource value: 0x7f0b00d1
+			public const int facecard_button_back = 2131427537;
+			
+			// aapt resource value: 0x7f0b00d2
+			public const int facecard_iv_image = 2131427538;
+			
+			// aapt resource value: 0x7f0b00d3
+			public const int fpEmailAddress = 2131427539;
+			
+			// aapt resource value: 0x7f0b00d4
+			public const int fpRecoverPasswordButton = 2131427540;
+			
+			// aapt resource value: 0x7f0b00d5
+			public const int fragmentContainer = 2131427541;
+			
+			// aapt resource value: 0x7f0b00d6
+			public const int fullres_button_next = 2131427542;
+			
+			// aapt resource value: 0x7f0b00d7
+			public const int fullres_button_setDate = 2131427543;
+			
+			// aapt resource value: 0x7f0b00d8
+			public const int fullres_button_setTime = 2131427544;
+			
+			// aapt resource value: 0x7f0b00d9
+			public const int fullres_et_phonenumber = 2131427545;
+			
+			// aapt resource value: 0x7f0b00da
+			public const int fullres_et_username = 2131427546;
+			
+			// aapt resource value: 0x7f0b00db
+			public const int fullres_tv_pickupdate_label = 2131427547;
+			
+			// aapt resource value: 0x7f0b00dc
+			public const int fullres_tv_pickuptime_label = 2131427548;
+			
+			// aapt resource value: 0x7f0b00dd
+			public const int lblCodeResults = 2131427549;
+			
+			// aapt resource value: 0x7f0b00de
+			public const int listview1 = 2131427550;
+			
+			// aapt resource value: 0x7f0b00df
+			public const int map = 2131427551;
+			
+			// aapt resource value: 0x7f0b00e0
+			public const int newCardAddButton = 2131427552;
+			
+			// aapt resource value: 0x7f0b00e1
+			public const int newCardCardNumber = 2131427553;
+			
+			// aapt resource value: 0x7f0b00e2
+			public const int newCardCvv = 2131427554;
+			
+			// aapt resource value: 0x7f0b00e3
+			public const int newCardExpDate = 2131427555;
+			
+			// aapt resource value: 0x7f0b00e4
+			public const int newCardInfo = 2131427556;
+			
+			// aapt resource value: 0x7f0b00e5
+			public const int newCardName = 2131427557;
+			
+			// aapt resource value: 0x7f0b00e6
+			public const int nextButton = 2131427558;
+			
+			// aapt resource value: 0x7f0b00e7
+			public const int password = 2131427559;
+			
+			// aapt resource value: 0x7f0b00e8
+			public const int phoneNumber = 2131427560;
+			
+			// aapt resource value: 0x7f0b00e9
+			public const int previousaddress_button_confirm = 2131427561;
+			
+			// aapt resource value: 0x7f0b00ea
+			public const int previousaddress_list_options = 2131427562;
+			
+			// aapt resource value: 0x7f0b00eb
+			public const int radio0 = 2131427563;
+			
+			// aapt resource value: 0x7f0b00ec
+			public const int radio1 = 2131427564;
+			
+			// aapt resource value: 0x7f0b00ed
+			public const int radios = 2131427565;
+			
+			// aapt resource value: 0x7f0b00ee
+			public const int rbAutoLogin = 2131427566;
+			
+			// aapt resource value: 0x7f0b00ef
+			public const int registerButton = 2131427567;
+			
+			// aapt resource value: 0x7f0b00f0
+			public const int registercancelButton = 2131427568;
+			
+			// aapt resource value: 0x7f0b00f1
+			public const int reviewButton = 2131427569;
+			
+			// aapt resource value: 0x7f0b00f2
+			public const int review_button_submit = 2131427570;
+			
+			// aapt resource value: 0x7f0b00f3
+			public const int review_et_comments = 2131427571;
+			
+			// aapt resource value: 0x7f0b00f4
+			public const int review_rb_carRating = 2131427572;
+			
+			// aapt resource value: 0x7f0b00f5
+			public const int review_rb_driverRating = 2131427573;
+			
+			// aapt resource value: 0x7f0b00f6
+			public const int span = 2131427574;
+			
+			// aapt resource value: 0x7f0b00f7
+			public const int tbAutoAddress = 2131427575;
+			
+			// aapt resource value: 0x7f0b00f8
+			public const int tbEmailEdit = 2131427576;
+			
+			// aapt resource value: 0x7f0b00f9
+			public const int tbNameEdit = 2131427577;
+			
+			// aapt resource value: 0x7f0b00fa
+			public const int tbNameFull = 2131427578;
+			
+			// aapt resource value: 0x7f0b00fb
+			public const int tbNewFromAddress = 2131427579;
+			
+			// aapt resource value: 0x7f0b00fc
+			public const int tbPhoneEdit = 2131427580;
+			
+			// aapt resource value: 0x7f0b00fd
+			public const int tbPhoneFull = 2131427581;
+			
+			// aapt resource value: 0x7f0b00fe
+			public const int tbPreviousFromAddress = 2131427582;
+			
+			// aapt resource value: 0x7f0b00ff
+			public const int tbQuickAddress = 2131427583;
+			
+			// aapt resource value: 0x7f0b0100
+			public const int tbQuickPassengerName = 2131427584;
+			
+			// aapt resource value: 0x7f0b0101
+			public const int tbQuickPhoneNumber = 2131427585;
+			
+			// aapt resource value: 0x7f0b0102
+			public const int tbSpecial = 2131427586;
+			
+			// aapt resource value: 0x7f0b0103
+			public const int tvEmail = 2131427587;
+			
+			// aapt resource value: 0x7f0b0104
+			public const int tvFull1 = 2131427588;
+			
+			// aapt resource value: 0x7f0b0105
+			public const int tvFull2 = 2131427589;
+			
+			// aapt resource value: 0x7f0b0106
+			public const int tvFull3 = 2131427590;
+			
+			// aapt resource value: 0x7f0b0107
+			public const int tvFull4 = 2131427591;
+			
+			// aapt resource value: 0x7f0b0108
+			public const int tvFull5 = 2131427592;
+			
+			// aapt resource value: 0x7f0b0109
+			public const int tvFull6 = 2131427593;
+			
+			// aapt resource value: 0x7f0b010a
+			public const int tvFull7 = 2131427594;
+			
+			// aapt resource value: 0x7f0b010b
+			public const int tvFull8 = 2131427595;
+			
+			// aapt resource value: 0x7f0b010c
+			public const int tvFull9 = 2131427596;
+			
+			// aapt resource value: 0x7f0b010d
+			public const int tvFullAdditionalRequests = 2131427597;
+			
+			// aapt resource value: 0x7f0b010e
+			public const int tvFullDropOffLocation = 2131427598;
+			
+			// aapt resource value: 0x7f0b010f
+			public const int tvFullFormPayment = 2131427599;
+			
+			// aapt resource value: 0x7f0b0110
+			public const int tvFullPassengerName = 2131427600;
+			
+			// aapt resource value: 0x7f0b0111
+			public const int tvFullPhoneNumber = 2131427601;
+			
+			// aapt resource value: 0x7f0b0112
+			public const int tvFullPickupLocation = 2131427602;
+			
+			// aapt resource value: 0x7f0b0113
+			public const int tvFullTime = 2131427603;
+			
+			// aapt resource value: 0x7f0b0114
+			public const int tvFullVehicleType = 2131427604;
+			
+			// aapt resource value: 0x7f0b0115
+			public const int tvLang = 2131427605;
+			
+			// aapt resource value: 0x7f0b0116
+			public const int tvPhonenum = 2131427606;
+			
+			// aapt resource value: 0x7f0b0117
+			public const int tvQuickPrompt = 2131427607;
+			
+			// aapt resource value: 0x7f0b0118
+			public const int tvUsername = 2131427608;
+			
+			// aapt resource value: 0x7f0b0119
+			public const int tvVehicleType = 2131427609;
+			
+			// aapt resource value: 0x7f0b011a
+			public const int txtAdditional = 2131427610;
+			
+			// aapt resource value: 0x7f0b011b
+			public const int txtCode = 2131427611;
+			
+			// aapt resource value: 0x7f0b011c
+			public const int txtNewAddress = 2131427612;
+			
+			// aapt resource value: 0x7f0b011d
+			public const int txtNewToAddress = 2131427613;
+			
+			// aapt resource value: 0x7f0b011e
+			public const int txtPreviousAddress = 2131427614;
+			
+			// aapt resource value: 0x7f0b011f
+			public const int txtPreviousToAddress = 2131427615;
+			
+			// aapt resource value: 0x7f0b0120
+			public const int usecardButton = 2131427616;
+			
+			// aapt resource value: 0x7f0b0121
+			public const int username = 2131427617;
 		}
 		
 		public partial class Integer {
@@ -1888,6 +2239,57 @@ namespace TelleTia.Android {
 			
 			// aapt resource value: 0x7f030030
 			public const int support_simple_spinner_dropdown_item = 2130903088;
+			
+			// aapt resource value: 0x7f030031
+			public const int AddAddress = 2130903089;
+			
+			// aapt resource value: 0x7f030032
+			public const int FullRes = 2130903090;
+			
+			// aapt resource value: 0x7f030033
+			public const int ListItem = 2130903091;
+			
+			// aapt resource value: 0x7f030034
+			public const int PreviousAddress = 2130903092;
+			
+			// aapt resource value: 0x7f030035
+			public const int Status = 2130903093;
+			
+			// aapt resource value: 0x7f030036
+			public const int StatusFragment = 2130903094;
+			
+			// aapt resource value: 0x7f030037
+			public const int activity_login = 2130903095;
+			
+			// aapt resource value: 0x7f030038
+			public const int full2 = 2130903096;
+			
+			// aapt resource value: 0x7f030039
+			public const int fullCreateOrder = 2130903097;
+			
+			// aapt resource value: 0x7f03003a
+			public const int fullres = 2130903098;
+			
+			// aapt resource value: 0x7f03003b
+			public const int payment = 2130903099;
+			
+			// aapt resource value: 0x7f03003c
+			public const int profile = 2130903100;
+			
+			// aapt resource value: 0x7f03003d
+			public const int profileFull = 2130903101;
+			
+			// aapt resource value: 0x7f03003e
+			public const int quickCreate = 2130903102;
+			
+			// aapt resource value: 0x7f03003f
+			public const int quickCreateOrder = 2130903103;
+			
+			// aapt resource value: 0x7f030040
+			public const int register = 2130903104;
+			
+			// aapt resource value: 0x7f030041
+			public const int vehicletypes = 2130903105;
 		}
 		
 		public partial class String {

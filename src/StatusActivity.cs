@@ -49,6 +49,7 @@ namespace TelleTia.Android
 		{
 			base.OnCreate (bundle);
 			SetContentView (Resource.Layout.Status);
+			InitMapFragment ();
 			if (!fromQuick) {
 				FullCreateActivity.fullCreateA.Finish ();
 				FullResActivity.fullresActivity.Finish ();
