@@ -36,7 +36,7 @@ namespace TelleTia.Android
 			backButton = FindViewById<Button> (Resource.Id.facecard_button_back);	
 			
 			addressList = FindViewById<ListView> (Resource.Id.previousaddress_list_options);
-			addressList.Adapter = new ArrayAdapter(this, Resource.Layout.ListItem, GetData.previousAddress());
+			addressList.Adapter = new ArrayAdapter(this, Resource.Layout.ListItem, sendToAddress ? GetData.previousToAddress() : GetData.previousAddress());
 			addressList.ChoiceMode = ChoiceMode.Single;
 			addressList.ItemClick += new EventHandler <AdapterView.ItemClickEventArgs>(listview_ItemClick);
 			

@@ -69,6 +69,7 @@ namespace TelleTia.Android
 
 				}
 			}
+			conn.Close ();
 
 			cancelButton.Click += delegate {
 				Finish ();

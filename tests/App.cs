@@ -2,6 +2,7 @@
 // the app), against the server stand-in, which runs once for all tests on a free loopback port.
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Android.Host;
@@ -13,6 +14,7 @@ namespace Tests
 	{
 		public static readonly Backend Server = StartServer ();
 		public static readonly string Database = Path.Combine (Environment.GetFolderPath (Environment.SpecialFolder.Personal), "telletia.db3");
+		static int users;
 		readonly AppDomain domain;
 		readonly Phone phone;
 
@@ -44,6 +46,45 @@ namespace Tests
 		{
 			phone.Stop ();
 			AppDomain.Unload (domain);
+		}
+
+		// A user name, phone and email that no other test uses.
+		public static string NewUser ()
+		{
+			return "user" + (++users);
+		}
+
+		public static string PhoneOf (string user)
+		{
+			return "555" + (10000000 + int.Parse (user.Substring (4))).ToString ().Substring (1);
+		}
+
+		// Registers the user through the register screen and signs in, to the main screen.
+		public string SignUp (string user, string language = "eng")
+		{
+			Do ("tap btnRegister", "type username " + user, "type phoneNumber " + PhoneOf (user), "type email " + user + "@example.com",
+				"type password secret1", "type confirmPassword secret1", "tap " + language, "tap registerButton");
+			return Do ("type tbUserName " + user, "type tbPassword secret1", "tap btnSignIn");
+		}
+
+		// Puts a valid card on file through the profile's card screen.
+		public string AddCard ()
+		{
+			return Do ("tab 3", "tap btnUpdateCard", "type newCardName Card Holder", "type newCardCardNumber 4111111111111111",
+				"type newCardExpDate 1230", "type newCardCvv 123", "tap newCardAddButton");
+		}
+
+		// A quick order from the GPS address, with the card gateway approving; returns the order's id.
+		public string PlaceQuickOrder (string user)
+		{
+			Do ("tab 0", "fix 38.5342 -77.0211", "tap btnCreate");
+			Server.ApproveCards = true;
+			try {
+				Do ("tap btnConfirmQuickOrder");
+			} finally {
+				Server.ApproveCards = false;
+			}
+			return Server.Orders.Last (o => o.User == user).Id;
 		}
 
 		static Backend StartServer ()
