@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Android.Host;
+using Mono.Data.Sqlite;
 using Server;
 
 namespace Tests
@@ -60,11 +61,26 @@ namespace Tests
 		}
 
 		// Registers the user through the register screen and signs in, to the main screen.
-		public string SignUp (string user, string language = "eng")
+		public string SignUp (string user, string language = "eng", bool remember = false)
 		{
 			Do ("tap btnRegister", "type username " + user, "type phoneNumber " + PhoneOf (user), "type email " + user + "@example.com",
 				"type password secret1", "type confirmPassword secret1", "tap " + language, "tap registerButton");
-			return Do ("type tbUserName " + user, "type tbPassword secret1", "tap btnSignIn");
+			Do ("type tbUserName " + user, "type tbPassword secret1");
+			if (remember)
+				Do ("tap rbAutoLogin");
+			return Do ("tap btnSignIn");
+		}
+
+		// One value from the app's database.
+		public static object Query (string sql, object value)
+		{
+			using (var db = new SqliteConnection ("Data Source=" + Database)) {
+				db.Open ();
+				var command = db.CreateCommand ();
+				command.CommandText = sql;
+				command.Parameters.AddWithValue ("@value", value);
+				return command.ExecuteScalar ();
+			}
 		}
 
 		// Puts a valid card on file through the profile's card screen.

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Tests
@@ -79,13 +78,7 @@ namespace Tests
 				var order = App.Server.Orders.Last (o => o.User == user);
 				Assert.Equal (new[] { Main, Market, "wheelchair ramp", "WHEELCHAIR VAN", "welcome5" }, new[] { "a", "d", "r", "vt", "pc" }.Select (p => order.Parameters [p]));
 				Assert.NotEmpty (order.Parameters ["c"]);
-				using (var db = new SqliteConnection ("Data Source=" + App.Database)) {
-					db.Open ();
-					var command = db.CreateCommand ();
-					command.CommandText = "SELECT DOAddress FROM Reservations WHERE RID = @rid";
-					command.Parameters.AddWithValue ("@rid", order.Id);
-					Assert.Equal (Market, command.ExecuteScalar ());
-				}
+				Assert.Equal (Market, App.Query ("SELECT DOAddress FROM Reservations WHERE RID = @value", order.Id));
 
 				App.Server.Dispatch (order.Id, "O", "", "");
 				var screen = app.Do ("tap btnReturn", "tap tbPreviousFromAddress");

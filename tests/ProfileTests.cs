@@ -1,4 +1,3 @@
-using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Tests
@@ -91,15 +90,9 @@ namespace Tests
 				Assert.Contains ("dialog: Please enter a valid security code", app.Do ("press OK", "type newCardCardNumber 4111111111111111", "type newCardCvv 12", "tap newCardAddButton"));
 				Assert.Contains ("dialog: Please enter a valid expiration date. MMYY", app.Do ("press OK", "type newCardCvv 123", "type newCardExpDate 123", "tap newCardAddButton"));
 				Assert.StartsWith ("MainActivity", app.Do ("press OK", "type newCardExpDate 1230", "tap newCardAddButton"));
-				using (var db = new SqliteConnection ("Data Source=" + App.Database)) {
-					db.Open ();
-					var command = db.CreateCommand ();
-					command.CommandText = "SELECT cardnumber FROM Profile WHERE username = @username";
-					command.Parameters.AddWithValue ("@username", user);
-					var stored = (string)command.ExecuteScalar ();
-					Assert.NotEmpty (stored);
-					Assert.DoesNotContain ("4111", stored);
-				}
+				var stored = (string)App.Query ("SELECT cardnumber FROM Profile WHERE username = @value", user);
+				Assert.NotEmpty (stored);
+				Assert.DoesNotContain ("4111", stored);
 			}
 		}
 
@@ -107,10 +100,7 @@ namespace Tests
 		public void LogOutReturnsToSignInAndTheNextStartDoesNotSignIn ()
 		{
 			using (var app = new App ()) {
-				var user = App.NewUser ();
-				app.Do ("tap btnRegister", "type username " + user, "type phoneNumber " + App.PhoneOf (user), "type email " + user + "@example.com",
-					"type password secret1", "type confirmPassword secret1", "tap eng", "tap registerButton");
-				app.Do ("type tbUserName " + user, "type tbPassword secret1", "tap rbAutoLogin", "tap btnSignIn");
+				app.SignUp (App.NewUser (), remember: true);
 				Assert.StartsWith ("LoginActivity", app.Do ("tab 3", "tap btnLogout"));
 			}
 			using (var app = new App (newData: false))

@@ -1,5 +1,4 @@
 using System.Linq;
-using Mono.Data.Sqlite;
 using Xunit;
 
 namespace Tests
@@ -59,13 +58,7 @@ namespace Tests
 				var order = App.Server.Orders.Single (o => o.Id == rid);
 				Assert.Equal ("100 Main St, Fairview, VA 22001, USA", order.Parameters ["a"]);
 				Assert.Equal ("SEDAN", order.Parameters ["vt"]);
-				using (var db = new SqliteConnection ("Data Source=" + App.Database)) {
-					db.Open ();
-					var command = db.CreateCommand ();
-					command.CommandText = "SELECT PUAddress FROM Reservations WHERE RID = @rid";
-					command.Parameters.AddWithValue ("@rid", rid);
-					Assert.Equal ("100 Main St, Fairview, VA 22001, USA", command.ExecuteScalar ());
-				}
+				Assert.Equal ("100 Main St, Fairview, VA 22001, USA", App.Query ("SELECT PUAddress FROM Reservations WHERE RID = @value", rid));
 			}
 		}
 

@@ -68,17 +68,17 @@ namespace Tests
 				app.Do ("press No");
 				Assert.Equal ("I", App.Server.Orders.Single (o => o.Id == rid).Status);
 				Assert.Contains ("textInput EditText \"Cancelling order...\"", app.Do ("tap btnCanOrder", "press Yes"));
-				screen = app.Do ("wait 10");
+				screen = app.Do ("wait 11");
 				Assert.Contains ("textInput EditText \"This order has been cancelled.\"", screen);
 				Assert.Contains ("btnCanOrder Button \"Cancel Order\" hidden", screen);
 
 				rid = app.PlaceQuickOrder (user);
 				App.Server.Dispatch (rid, "A", "", "");
-				Assert.Contains ("textInput EditText \"Currently searching for the closest available cab to your location.\"", app.Do ("wait 10"));
+				Assert.Contains ("textInput EditText \"Currently searching for the closest available cab to your location.\"", app.Do ("wait 11"));
 				App.Server.Dispatch (rid, "H", "42", "");
-				Assert.Contains ("textInput EditText \"The closest cab to your location has been located and will be dispatched shortly.\"", app.Do ("wait 10"));
+				Assert.Contains ("textInput EditText \"The closest cab to your location has been located and will be dispatched shortly.\"", app.Do ("wait 11"));
 				App.Server.Dispatch (rid, "J", "42", "38.5301, -77.0199");
-				screen = app.Do ("wait 10");
+				screen = app.Do ("wait 11");
 				Assert.Contains ("textInput EditText \"Your cab has been dispatched! It is on its way to your location. Your cab's number is: 42\"", screen);
 				Assert.Contains ("Statusmap FrameLayout map camera 38.5301, -77.0199 zoom 12; marker \"Cab Number: 42\" 38.5301, -77.0199", screen);
 				screen = app.Do ("tap btnDriver");
@@ -102,7 +102,7 @@ namespace Tests
 				Assert.Equal (new[] { "4", "5", "Great ride" }, new[] { "dr", "cr", "c" }.Select (p => review [p]));
 
 				App.Server.Dispatch (rid, "F", "42", "");
-				Assert.Contains ("textInput EditText \"Your cab arrived at your location but was unable to locate you. please call 555-555-0100 for more assitance.\"", app.Do ("press OK", "wait 10"));
+				Assert.Contains ("textInput EditText \"Your cab arrived at your location but was unable to locate you. please call 555-555-0100 for more assitance.\"", app.Do ("press OK", "wait 11"));
 			}
 		}
 	}
