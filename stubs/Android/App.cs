@@ -273,8 +273,7 @@ namespace Android.App
 	public enum ActionBarNavigationMode
 	{
 		Standard,
-		List,
-		Tabs
+		Tabs = 2
 	}
 
 	public class ActionBar

@@ -367,8 +367,6 @@ namespace Android.Host
 			}
 			if (attribute ("visibility") == "invisible")
 				view.Visibility = ViewStates.Invisible;
-			if (attribute ("visibility") == "gone")
-				view.Visibility = ViewStates.Gone;
 			view.Enabled = attribute ("enabled") != "false";
 			var check = view as CompoundButton;
 			if (check != null)

@@ -14,8 +14,7 @@ namespace Android.Views
 	public enum ViewStates
 	{
 		Visible = 0,
-		Invisible = 4,
-		Gone = 8
+		Invisible = 4
 	}
 
 	public class View
@@ -89,8 +88,6 @@ namespace Android.Views.InputMethods
 {
 	public enum HideSoftInputFlags
 	{
-		None = 0,
-		ImplicitOnly = 1,
 		NotAlways = 2
 	}
 
@@ -211,8 +208,7 @@ namespace Android.Widget
 	public enum ChoiceMode
 	{
 		None,
-		Single,
-		Multiple
+		Single
 	}
 
 	public class ArrayAdapter
