@@ -94,13 +94,19 @@ namespace Tests
 		public string PlaceQuickOrder (string user)
 		{
 			Do ("tab 0", "fix 38.5342 -77.0211", "tap btnCreate");
+			DoApproved ("tap btnConfirmQuickOrder");
+			return Server.Orders.Last (o => o.User == user).Id;
+		}
+
+		// A command during which the card gateway approves.
+		public string DoApproved (string command)
+		{
 			Server.ApproveCards = true;
 			try {
-				Do ("tap btnConfirmQuickOrder");
+				return Do (command);
 			} finally {
 				Server.ApproveCards = false;
 			}
-			return Server.Orders.Last (o => o.User == user).Id;
 		}
 
 		static Backend StartServer ()

@@ -74,7 +74,7 @@ namespace Tests
 				app.Do ("tab 1", "tap tbNewFromAddress", "fix 38.5342 -77.0211", "tap addaddress_button_add");
 				app.Do ("tap tbNewToAddress", "type addaddress_et_address market", "item addaddress_et_address 0", "tap addaddress_button_add");
 				app.Do ("item listview1 2", "type tbSpecial wheelchair ramp", "tap nextButton", "tap fullres_button_next", "type txtCode welcome5", "tap btnApply", "press OK", "tap usecardButton");
-				Assert.StartsWith ("StatusActivity", Confirm (app));
+				Assert.StartsWith ("StatusActivity", app.DoApproved ("tap btnFullConfirm"));
 				var order = App.Server.Orders.Last (o => o.User == user);
 				Assert.Equal (new[] { Main, Market, "wheelchair ramp", "WHEELCHAIR VAN", "welcome5" }, new[] { "a", "d", "r", "vt", "pc" }.Select (p => order.Parameters [p]));
 				Assert.NotEmpty (order.Parameters ["c"]);
@@ -88,20 +88,10 @@ namespace Tests
 				Assert.Contains ("tbPreviousFromAddress Button \"" + Main + "\"", screen);
 				Assert.Contains ("tbPreviousToAddress Button \"" + Market + "\"", screen);
 				app.Do ("tap nextButton", "tap fullres_button_next", "tap cashButton");
-				Assert.StartsWith ("StatusActivity", Confirm (app));
+				Assert.StartsWith ("StatusActivity", app.DoApproved ("tap btnFullConfirm"));
 				order = App.Server.Orders.Last (o => o.User == user);
 				Assert.Equal (new[] { Main, Market }, new[] { "a", "d" }.Select (p => order.Parameters [p]));
 				Assert.Null (order.Parameters ["c"]);
-			}
-		}
-
-		static string Confirm (App app)
-		{
-			App.Server.ApproveCards = true;
-			try {
-				return app.Do ("tap btnFullConfirm");
-			} finally {
-				App.Server.ApproveCards = false;
 			}
 		}
 	}
