@@ -24,7 +24,7 @@ namespace Android.Gms.Maps.Model
 	public class CameraPosition
 	{
 		internal LatLng target;
-		internal float zoom, bearing, tilt;
+		internal float zoom;
 
 		public static Builder InvokeBuilder ()
 		{
@@ -49,13 +49,11 @@ namespace Android.Gms.Maps.Model
 
 			public Builder Bearing (float bearing)
 			{
-				position.bearing = bearing;
 				return this;
 			}
 
 			public Builder Tilt (float tilt)
 			{
-				position.tilt = tilt;
 				return this;
 			}
 

@@ -50,10 +50,9 @@ namespace Android.Host
 		public string Start (string appAssembly)
 		{
 			Current = this;
-			var app = Assembly.Load (appAssembly);
+			app = Assembly.Load (appAssembly);
 			var launcher = app.GetTypes ().First (t => t.GetCustomAttributes<ActivityAttribute> ().Any (a => a.MainLauncher));
 			resource = app.GetType (launcher.Namespace + ".Resource");
-			this.app = app;
 			if (Environment.GetEnvironmentVariable (ServerSetting) != null) {
 				WebRequest.RegisterPrefix ("https://", new ToServer ());
 				WebRequest.RegisterPrefix ("http://facecards.example/", new ToServer ());
@@ -98,17 +97,15 @@ namespace Android.Host
 			case "item":
 				Command (() => {
 					var view = Find<View> (arg);
-					var list = view as AdapterView;
-					var box = view as AutoCompleteTextView;
 					int n = int.Parse (rest);
-					var adapter = list != null ? list.Adapter : box != null ? box.Adapter : null;
+					var adapter = AdapterOf (view);
 					if (adapter == null || n < 0 || n >= adapter.items.Count)
 						throw new CommandError (arg + " has no item " + rest);
-					if (list != null)
-						list.ClickItem (n);
+					if (view is AdapterView)
+						((AdapterView)view).ClickItem (n);
 					else {
-						Top.focus = box;
-						box.ClickItem (n);
+						Top.focus = view;
+						((AutoCompleteTextView)view).ClickItem (n);
 					}
 				});
 				break;
@@ -446,8 +443,7 @@ namespace Android.Host
 				}
 				screen.AppendLine (line.ToString ());
 				var list = view as AdapterView;
-				var box = view as AutoCompleteTextView;
-				var adapter = list != null ? list.Adapter : box != null ? box.Adapter : null;
+				var adapter = AdapterOf (view);
 				if (adapter != null)
 					for (int i = 0; i < adapter.items.Count; i++)
 						screen.AppendLine ("    " + i + ". " + adapter.items [i] + (list != null && list.checkedItem == i ? " (chosen)" : ""));
@@ -456,6 +452,14 @@ namespace Android.Host
 			if (group != null && view.Visibility == ViewStates.Visible)
 				foreach (var child in group.children)
 					Draw (screen, child);
+		}
+
+		// The items of a list or of a text box's suggestions.
+		static ArrayAdapter AdapterOf (View view)
+		{
+			var list = view as AdapterView;
+			var box = view as AutoCompleteTextView;
+			return list != null ? list.Adapter : box != null ? box.Adapter : null;
 		}
 
 		// Sends a request of the app to the server stand-in named by the setting, keeping its path and query.
