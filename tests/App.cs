@@ -86,8 +86,14 @@ namespace Tests
 		// Puts a valid card on file through the profile's card screen.
 		public string AddCard ()
 		{
-			return Do ("tab 3", "tap btnUpdateCard", "type newCardName Card Holder", "type newCardCardNumber 4111111111111111",
-				"type newCardExpDate 1230", "type newCardCvv 123", "tap newCardAddButton");
+			Do ("tab 3", "tap btnUpdateCard");
+			return EnterCard ();
+		}
+
+		// Fills in a valid card on the card screen and adds it.
+		public string EnterCard ()
+		{
+			return Do ("type newCardName Card Holder", "type newCardCardNumber 4111111111111111", "type newCardExpDate 1230", "type newCardCvv 123", "tap newCardAddButton");
 		}
 
 		// A quick order from the GPS address, with the card gateway approving; returns the order's id.

@@ -29,7 +29,7 @@ namespace Tests
 				Assert.Contains ("dialog: Please enter an address.", app.Do ("tap btnCreate"));
 				var screen = app.Do ("press OK", "type tbAutoAddress 18 Market Sq, Fairview, VA 22001, USA", "tap btnCreate");
 				Assert.StartsWith ("NewCardActivity", screen);
-				screen = app.Do ("type newCardName Card Holder", "type newCardCardNumber 4111111111111111", "type newCardExpDate 1230", "type newCardCvv 123", "tap newCardAddButton");
+				screen = app.EnterCard ();
 				Assert.StartsWith ("QuickCreateActivity", screen);
 				Assert.Contains ("tbQuickAddress EditText \"18 Market Sq, Fairview, VA 22001, USA\"", screen);
 				Assert.Contains ("tbQuickPhoneNumber EditText \"" + App.PhoneOf (user) + "\"", screen);
