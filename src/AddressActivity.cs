@@ -34,6 +34,10 @@ namespace TelleTia.Android
 		private string oldLat;
 		private string oldLong;
 		/// <summary>
+		/// Set while a GPS fix writes the address, so that only the user's typing stops the updates.
+		/// </summary>
+		private bool fromLocation;
+		/// <summary>
 		/// Initial map target; getAddresses biases suggestions around the same coordinates.
 		/// </summary>
 		private LatLng startLocation = new LatLng(38.5342, -77.0211);
@@ -75,7 +79,8 @@ namespace TelleTia.Android
 				// with a reverse-geocoded address. Each keystroke makes a blocking web call on the
 				// UI thread.
 				addressText.TextChanged += delegate {
-					locMgr.RemoveUpdates(this);
+					if (!fromLocation)
+						locMgr.RemoveUpdates(this);
 					autoCompleteAdapter = new ArrayAdapter<string>(global::Android.App.Application.Context, global::Android.Resource.Layout.SimpleDropDownItem1Line, getAddresses(addressText.Text));
 					addressText.Adapter = autoCompleteAdapter;
 				};
@@ -141,12 +146,12 @@ namespace TelleTia.Android
 						}
 					}
                 	catch (Exception ex) {
-                		// This dialog is built but never shown, so errors here are silent.
                 		AlertDialog.Builder builder = new AlertDialog.Builder(this);
 						builder.SetMessage(ex.ToString());
 						builder.SetNeutralButton("OK", delegate {
 						return;
 					});
+						builder.Create().Show();
 					}
 				};
 				
@@ -205,7 +210,9 @@ namespace TelleTia.Android
 			currentLat = location.Latitude.ToString();
 			currentLong = location.Longitude.ToString();
 						
+			fromLocation = true;
 			addressText.Text = GeoCoding.getAddress(location.Latitude.ToString(), location.Longitude.ToString());			
+			fromLocation = false;
 			
 			try {
 				if (curSpeed < 5 && GeoCoding.GetDistance(Convert.ToDecimal(currentLat), Convert.ToDecimal(currentLong), Convert.ToDecimal(oldLat), Convert.ToDecimal(oldLong)) > Convert.ToDecimal(0.5)) {									

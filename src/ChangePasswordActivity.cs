@@ -75,24 +75,31 @@ namespace TelleTia.Android {
                         url.Append(baseUrl);
                         url.Append("U=" + Uri.EscapeDataString(username ?? string.Empty));
                         url.Append("&P=" + Uri.EscapeDataString(GetData.Encrypt(newpassword) ?? string.Empty));
-                        System.Net.WebRequest request = System.Net.WebRequest.Create(url.ToString());
-                        System.Net.WebResponse response = request.GetResponse();
-                        System.IO.Stream dataStream = response.GetResponseStream();
-                        System.IO.StreamReader reader = new System.IO.StreamReader(dataStream);
-                        string data = reader.ReadToEnd();
-                        reader.Close();
-                        response.Close();
+                        string data;
+                        // A request that fails (no network, an error status) reads as a failed update.
+                        try {
+                            System.Net.WebRequest request = System.Net.WebRequest.Create(url.ToString());
+                            System.Net.WebResponse response = request.GetResponse();
+                            System.IO.Stream dataStream = response.GetResponseStream();
+                            System.IO.StreamReader reader = new System.IO.StreamReader(dataStream);
+                            data = reader.ReadToEnd();
+                            reader.Close();
+                            response.Close();
+                        }
+                        catch (Exception) {
+                            data = string.Empty;
+                        }
                         if(data.Contains("Update Successful")) {
                             savePassword();
                             AlertDialog.Builder builder = new AlertDialog.Builder(this);
                             builder.SetMessage("Your password has been changed.");
+                            // The screen closes once the message is read.
                             builder.SetNeutralButton("OK", delegate {
-                                return;
+                                Finish();
                             });
                             RunOnUiThread(() => {
                                 builder.Create().Show();
                             });
-                            Finish();
                         }
                         else {
                             AlertDialog.Builder builder = new AlertDialog.Builder(this);
@@ -107,7 +114,7 @@ namespace TelleTia.Android {
                         
                     }
                     RunOnUiThread(() => {
-                        loadingDialog.Hide();
+                        loadingDialog.Dismiss();
                     });
                 })).Start();
             };
@@ -121,7 +128,7 @@ namespace TelleTia.Android {
             {
                 cmd.CommandText = "UPDATE Profile set password = @password where username = @username";
                 cmd.Parameters.AddWithValue("@username", LoginActivity.loggedinUser);
-                cmd.Parameters.AddWithValue("@password", GetData.Encrypt(tbNewPassword.Text));
+                cmd.Parameters.AddWithValue("@password", GetData.hashPassword(tbNewPassword.Text));
                 try {
                     cmd.ExecuteNonQuery();
                     conn.Close();

@@ -11,6 +11,11 @@ namespace TelleTia.Android
 		DateTime _date;
 		readonly DatePickerDialog.IOnDateSetListener _listener;
 
+		// The system recreates the fragment through this constructor, after a rotation for example.
+		public DatePickerDialogFragment() : this(null, DateTime.Today, null)
+		{
+		}
+
 		public DatePickerDialogFragment(Context context, DateTime date, DatePickerDialog.IOnDateSetListener listener) 
 		{
 			_context = context;
@@ -20,7 +25,7 @@ namespace TelleTia.Android
 
 		public override Dialog OnCreateDialog(Bundle savedInstanceState)
 		{
-			var dialog = new DatePickerDialog(_context, _listener, _date.Year, _date.Month - 1, _date.Day);
+			var dialog = new DatePickerDialog(_context ?? Activity, _listener, _date.Year, _date.Month - 1, _date.Day);
 			return dialog;
 		}
 	}

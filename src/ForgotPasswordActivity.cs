@@ -45,11 +45,11 @@ namespace TelleTia.Android {
                 if(data.Contains("Success")) {
                     AlertDialog.Builder builder = new AlertDialog.Builder(this);
                     builder.SetMessage("You should recieve an email with your username and a temporary password shortly.");
+                    // The screen closes once the message is read.
                     builder.SetNeutralButton("OK", delegate {
-                        return;
+                        Finish();
                     });
                     builder.Create().Show();
-                    Finish();
                 }
                 else {
                     AlertDialog.Builder builder = new AlertDialog.Builder(this);

@@ -102,6 +102,7 @@ namespace TelleTia.Android
 						cvv = GetData.Decrypt (reader ["cvv"].ToString ());
 						expdate = GetData.Decrypt (reader ["expdate"].ToString ());
 					}
+					reader.Close ();
 					conn.Close ();
 				} catch (Exception) {
 					conn.Close ();
@@ -116,102 +117,118 @@ namespace TelleTia.Android
 			confirmButton.Click += (d, e) => {
 				var progressDialog = ProgressDialog.Show (this, "Please Wait", "Creating Order...", true);
 				new Thread (new ThreadStart (delegate {
-					if (!GetData.checkValidity (ccnum, cvv, expdate)) {
+					// A request that fails (no network, an error status) leaves the order uncreated.
+					try {
+						if (!GetData.checkValidity (ccnum, cvv, expdate)) {
+							AlertDialog.Builder builder = new AlertDialog.Builder (this);
+							if (LoginActivity.language == "spanish") {
+								builder.SetMessage ("Incapaz de procesar la tarjeta en tu expediente. Por favor actualiza tu tarjea e intenta de nuevo.");
+							} else {
+								builder.SetMessage ("Unable to process the card you have on file. please update your credit card and try again.");
+							}
+							// The screen closes once the message is read.
+							builder.SetNeutralButton ("OK", delegate {
+								Finish ();
+							});
+
+							RunOnUiThread (() => {
+								builder.Create ().Show ();
+							});
+						} else {
+							WebRequest request;
+							WebResponse response;
+							Stream dataStream;
+							StreamReader reader;
+							String pickupAddress = fullFromAddress;
+							String pNumber = fullPassengerNumber;
+							String pName = fullPassengerName;
+							String doAddress = fullToAddress;
+							String additionalRequests = fullRequests;
+							DateTime puTime = fullPUTime; 
+							StringBuilder builder = new StringBuilder ();
+							String TRConnect = "https://orders.cabservice.example/newres.aspx?";
+							builder.Append (TRConnect);
+							builder.Append ("a=" + Uri.EscapeDataString (pickupAddress ?? string.Empty));
+							builder.Append ("&p=" + Uri.EscapeDataString (pName ?? string.Empty));
+							builder.Append ("&n=" + Uri.EscapeDataString (pNumber ?? string.Empty));
+							builder.Append ("&t=" + Uri.EscapeDataString (puTime.ToString ()));
+							builder.Append ("&d=" + Uri.EscapeDataString (doAddress ?? string.Empty));
+							builder.Append ("&r=" + Uri.EscapeDataString (additionalRequests ?? string.Empty));
+							builder.Append ("&u=" + Uri.EscapeDataString (LoginActivity.loggedinUser ?? string.Empty));
+							if (formOfPayment == "Card" || formOfPayment == "Tarjeta") {
+								builder.Append ("&c=" + GetData.Encrypt (ccnum + "," + expdate + "," + cvv));
+							}
+							builder.Append ("&vt=" + Uri.EscapeDataString (vehicleType ?? string.Empty));
+							builder.Append ("&pc=" + Uri.EscapeDataString (promoCode ?? string.Empty));
+							request = WebRequest.Create (builder.ToString ());
+							response = request.GetResponse ();
+							dataStream = response.GetResponseStream ();
+							reader = new StreamReader (dataStream);
+							string responseData = reader.ReadToEnd ();
+
+							reader.Close ();
+							response.Close ();
+							if (responseData.Contains ("RID:")) {
+								String afterRid = responseData.Substring (responseData.IndexOf ("RID:"));
+								String beforeRid = responseData.Substring (responseData.IndexOf (":RID"));
+								String rid = responseData.Substring (responseData.IndexOf ("RID:") + 4, (afterRid.Length - 4) - beforeRid.Length);
+								var conn2 = new SqliteConnection ("Data Source=" + dbPath);
+								string[] commands = new string[] { "INSERT INTO [Reservations] " +
+									"(RID, name, phone, puaddress, putime, doaddress) VALUES (@rid, @name, @phone, @puaddress, @putime, @doaddress)"
+								};
+								try {
+									foreach (string commandString in commands) {
+										using (var command = conn2.CreateCommand ()) {
+											conn2.Open ();
+											command.CommandText = commandString;
+											command.Parameters.AddWithValue ("@rid", rid);
+											command.Parameters.AddWithValue ("@name", pName);
+											command.Parameters.AddWithValue ("@phone", pNumber);
+											command.Parameters.AddWithValue ("@puaddress", pickupAddress);
+											command.Parameters.AddWithValue ("@putime", puTime);
+											command.Parameters.AddWithValue ("@doaddress", doAddress);
+											command.ExecuteNonQuery ();
+											conn2.Close ();
+										}
+									}
+								} catch (Exception) {
+									conn2.Close ();
+								}
+								StatusActivity.sRid = rid;
+								StatusActivity.sPhone = pNumber;
+								StatusActivity.fromOrder = true;
+								StatusActivity.fromQuick = false;
+								Intent intent3 = new Intent (Application.Context, typeof(StatusActivity));
+								StartActivity (intent3);
+							} else {
+								AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
+								if (LoginActivity.language == "spanish") {
+									builder2.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
+								} else {
+									builder2.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
+								}
+								builder2.SetNeutralButton ("OK", delegate {
+								});
+								RunOnUiThread (() => {
+									builder2.Create ().Show ();
+								});
+							}
+						}
+					} catch (Exception) {
 						AlertDialog.Builder builder = new AlertDialog.Builder (this);
 						if (LoginActivity.language == "spanish") {
-							builder.SetMessage ("Incapaz de procesar la tarjeta en tu expediente. Por favor actualiza tu tarjea e intenta de nuevo.");
+							builder.SetMessage ("Incapaz de crear orden. Por favor intentalo mas tarde.");
 						} else {
-							builder.SetMessage ("Unable to process the card you have on file. please update your credit card and try again.");
+							builder.SetMessage ("Unable to create order. Please try again later.");
 						}
 						builder.SetNeutralButton ("OK", delegate {
 						});
-
 						RunOnUiThread (() => {
 							builder.Create ().Show ();
 						});
-						Finish ();
-					} else {
-						WebRequest request;
-						WebResponse response;
-						Stream dataStream;
-						StreamReader reader;
-						String pickupAddress = fullFromAddress;
-						String pNumber = fullPassengerNumber;
-						String pName = fullPassengerName;
-						String doAddress = fullToAddress;
-						String additionalRequests = fullRequests;
-						DateTime puTime = fullPUTime; 
-						StringBuilder builder = new StringBuilder ();
-						String TRConnect = "https://orders.cabservice.example/newres.aspx?";
-						builder.Append (TRConnect);
-						builder.Append ("a=" + Uri.EscapeDataString (pickupAddress ?? string.Empty));
-						builder.Append ("&p=" + Uri.EscapeDataString (pName ?? string.Empty));
-						builder.Append ("&n=" + Uri.EscapeDataString (pNumber ?? string.Empty));
-						builder.Append ("&t=" + Uri.EscapeDataString (puTime.ToString ()));
-						builder.Append ("&d=" + Uri.EscapeDataString (doAddress ?? string.Empty));
-						builder.Append ("&r=" + Uri.EscapeDataString (additionalRequests ?? string.Empty));
-						builder.Append ("&u=" + Uri.EscapeDataString (LoginActivity.loggedinUser ?? string.Empty));
-						if (formOfPayment == "Card" || formOfPayment == "Tarjeta") {
-							builder.Append ("&c=" + GetData.Encrypt (ccnum + "," + expdate + "," + cvv));
-						}
-						builder.Append ("&vt=" + Uri.EscapeDataString (vehicleType ?? string.Empty));
-						builder.Append ("&pc=" + Uri.EscapeDataString (promoCode ?? string.Empty));
-						request = WebRequest.Create (builder.ToString ());
-						response = request.GetResponse ();
-						dataStream = response.GetResponseStream ();
-						reader = new StreamReader (dataStream);
-						string responseData = reader.ReadToEnd ();
-
-						reader.Close ();
-						response.Close ();
-						if (responseData.Contains ("RID:")) {
-							String afterRid = responseData.Substring (responseData.IndexOf ("RID:"));
-							String beforeRid = responseData.Substring (responseData.IndexOf (":RID"));
-							String rid = responseData.Substring (responseData.IndexOf ("RID:") + 4, (afterRid.Length - 4) - beforeRid.Length);
-							var conn2 = new SqliteConnection ("Data Source=" + dbPath);
-							string[] commands = new string[] { "INSERT INTO [Reservations] " +
-								"(RID, name, phone, puaddress, putime, doaddress) VALUES (@rid, @name, @phone, @puaddress, @putime, @doaddress)"
-							};
-							try {
-								foreach (string commandString in commands) {
-									using (var command = conn2.CreateCommand ()) {
-										conn2.Open ();
-										command.CommandText = commandString;
-										command.Parameters.AddWithValue ("@rid", rid);
-										command.Parameters.AddWithValue ("@name", pName);
-										command.Parameters.AddWithValue ("@phone", pNumber);
-										command.Parameters.AddWithValue ("@puaddress", pickupAddress);
-										command.Parameters.AddWithValue ("@putime", puTime);
-										command.Parameters.AddWithValue ("@doaddress", doAddress);
-										command.ExecuteNonQuery ();
-										conn2.Close ();
-									}
-								}
-							} catch (Exception) {
-
-							}
-							StatusActivity.sRid = rid;
-							StatusActivity.sPhone = pNumber;
-							StatusActivity.fromOrder = true;
-							StatusActivity.fromQuick = false;
-							Intent intent3 = new Intent (Application.Context, typeof(StatusActivity));
-							StartActivity (intent3);
-						} else {
-							AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
-							if (LoginActivity.language == "spanish") {
-								builder2.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
-							} else {
-								builder2.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
-							}
-							builder2.SetNeutralButton ("OK", delegate {
-							});
-							RunOnUiThread (() => {
-								builder2.Create ().Show ();
-							});
-						}
 					}
 					RunOnUiThread (() => {
-						progressDialog.Hide ();
+						progressDialog.Dismiss ();
 					});
 				})).Start ();
 			};

@@ -37,6 +37,8 @@ namespace TelleTia.Android
 			nextButton = view.FindViewById<Button>(Resource.Id.btnNext);
 			tbPhoneNumber = view.FindViewById<EditText> (Resource.Id.tbPhoneFull);
 			tbUserName = view.FindViewById<EditText> (Resource.Id.tbNameFull);
+			datePicker = view.FindViewById<DatePicker> (Resource.Id.datePicker);
+			timePicker = view.FindViewById<TimePicker> (Resource.Id.timePicker);
 			tbPhoneNumber.Text = GetData.getNumber ();
 			tbUserName.Text = GetData.getName ();
 			nextButton.Click += delegate {

@@ -77,15 +77,15 @@ namespace TelleTia.Android
 			};
 			
  
-            date = DateTime.Today;
+            // The default pickup is one hour ahead, so past 23:00 it falls on the next day.
+            date = DateTime.Now.AddHours(1).Date;
             dateButton.Text = date.ToString("d");
  
             timeButton.Click += (sender, e) => {				
 				ShowDialog (TIME_DIALOG_ID);
 			};
             
-            // Default pickup time is one hour ahead. Past 23:00 the hour wraps to early morning
-            // while the date stays today.
+            // Default pickup time is one hour ahead, on the default date above.
             hour = DateTime.Now.AddHours(1).Hour;
             minute = DateTime.Now.Minute;
             timeButton.Text = updateTime (hour, minute);

@@ -43,6 +43,8 @@ namespace TelleTia.Android
 			Stream stream = resp.GetResponseStream();
 			sr   = new StreamReader(stream);
 			string all = sr.ReadToEnd();
+			sr.Close();
+			resp.Close();
 
 			string start = string.Empty;
 			string end =string.Empty;
@@ -84,6 +86,8 @@ namespace TelleTia.Android
 			Stream stream = resp.GetResponseStream();
 			sr   = new StreamReader(stream);
 			string all = sr.ReadToEnd();
+			sr.Close();
+			resp.Close();
 
 			string start = string.Empty;
 			string end =string.Empty;
@@ -123,6 +127,8 @@ namespace TelleTia.Android
 			Stream stream = resp.GetResponseStream();
 			sr   = new StreamReader(stream);
 			string all = sr.ReadToEnd();
+			sr.Close();
+			resp.Close();
 
 			string start = string.Empty;
 			string end =string.Empty;
@@ -193,6 +199,9 @@ namespace TelleTia.Android
 			var lambda2 = Convert.ToDouble(end_lng) * degreesToRadians;
 
 			var cosTheta = Math.Sin(phi1) * Math.Sin(phi2) + Math.Cos(phi1) * Math.Cos(phi2) * Math.Cos(lambda1 - lambda2);
+			// Rounding can take two very close points just past 1, where the square root below
+			// would be of a negative number.
+			cosTheta = Math.Max(-1, Math.Min(1, cosTheta));
 			// Arccosine written with Atan: acos(x) = atan(-x / sqrt(1 - x*x)) + pi/2, and
 			// 2*atan(1) is pi/2.
 			var theta = Math.Atan(-1 * cosTheta / Math.Sqrt(-1 * cosTheta * cosTheta + 1)) + 2 * Math.Atan(1);

@@ -35,6 +35,7 @@ namespace TelleTia.Android
                     SqliteDataReader reader = command.ExecuteReader();
                     reader.Read();
                     phone = reader["phonenumber"].ToString();
+                    reader.Close();
                 }
                 catch (Exception ex)
                 {
@@ -61,6 +62,7 @@ namespace TelleTia.Android
                     SqliteDataReader reader = command.ExecuteReader();
                     reader.Read();
                     name = reader["username"].ToString();
+                    reader.Close();
                 }
                 catch (Exception ex)
                 {
@@ -119,7 +121,7 @@ namespace TelleTia.Android
                 {
                     SqliteDataReader reader = command.ExecuteReader();
                     reader.Read();
-                    if (GetData.Encrypt(password) == reader["password"].ToString())
+                    if (GetData.passwordMatches(password, reader["password"].ToString()))
                     {
                         conn.Close();
                         return true;
@@ -218,7 +220,7 @@ namespace TelleTia.Android
                 command.CommandText = @"UPDATE Profile set password = @password where username = @username";
                 try
                 {
-                    command.Parameters.AddWithValue("@password", GetData.Encrypt(password));
+                    command.Parameters.AddWithValue("@password", GetData.hashPassword(password));
                     command.Parameters.AddWithValue("@username", username);
                     command.ExecuteNonQuery();
                     conn.Close();
@@ -263,7 +265,7 @@ namespace TelleTia.Android
                 try
                 {
                     command.Parameters.AddWithValue("@username", username);
-                    command.Parameters.AddWithValue("@password", GetData.Encrypt(password));
+                    command.Parameters.AddWithValue("@password", GetData.hashPassword(password));
                     command.Parameters.AddWithValue("@email", email);
                     command.Parameters.AddWithValue("@phonenumber", phone);
                     command.Parameters.AddWithValue("@lang", language);
@@ -328,11 +330,14 @@ namespace TelleTia.Android
                     using (SqliteDataReader reader = command.ExecuteReader())
                     {
                         reader.Read();
-                        return reader["language"].ToString();
+                        string language = reader["language"].ToString();
+                        conn.Close();
+                        return language;
                     }
                 }
                 catch (Exception ex)
                 {
+                    conn.Close();
                     return "english";
                 }
             }
@@ -536,6 +541,27 @@ namespace TelleTia.Android
             {
                 return string.Empty;
             }
+        }
+
+        // The password kept on the device is a salted hash: the salt and the hash, in Base64, joined by ':'.
+        public static int hashIterations = 10000;
+
+        public static string hashPassword(string password)
+        {
+            byte[] salt = new byte[16];
+            using (var random = new RNGCryptoServiceProvider())
+                random.GetBytes(salt);
+            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(new Rfc2898DeriveBytes(password, salt, hashIterations).GetBytes(32));
+        }
+
+        // A value without ':' was kept encrypted by an earlier version of the app.
+        public static bool passwordMatches(string password, string stored)
+        {
+            int colon = stored.IndexOf(':');
+            if (colon < 0)
+                return Encrypt(password) == stored;
+            byte[] salt = Convert.FromBase64String(stored.Substring(0, colon));
+            return Convert.ToBase64String(new Rfc2898DeriveBytes(password, salt, hashIterations).GetBytes(32)) == stored.Substring(colon + 1);
         }
         #endregion
         #region FaceID

@@ -61,13 +61,19 @@ namespace TelleTia.Android
 					builder.Append ("U=" + Uri.EscapeDataString (user));
 					builder.Append ("&P=" + GetData.Encrypt (pass));
 
-					request = WebRequest.Create (builder.ToString ());
-					response = request.GetResponse ();  
-					datastream = response.GetResponseStream ();      
-					reader = new StreamReader (datastream);
-					string responseData = reader.ReadToEnd ();
-					reader.Close ();
-					response.Close ();
+					string responseData;
+					// A request that fails (no network, an error status) reads as a failed sign-in.
+					try {
+						request = WebRequest.Create (builder.ToString ());
+						response = request.GetResponse ();  
+						datastream = response.GetResponseStream ();      
+						reader = new StreamReader (datastream);
+						responseData = reader.ReadToEnd ();
+						reader.Close ();
+						response.Close ();
+					} catch (Exception) {
+						responseData = string.Empty;
+					}
 
 					if (responseData.Contains ("Authenticated")) {
 						isAuth = true;
@@ -100,7 +106,7 @@ namespace TelleTia.Android
 						isAuth = false;
 					}
 					RunOnUiThread (() => {
-						progressDialog.Hide ();
+						progressDialog.Dismiss ();
 					});
 				})).Start ();
 			};

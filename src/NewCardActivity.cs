@@ -170,7 +170,7 @@ namespace TelleTia.Android {
                     }
 
                     RunOnUiThread(() => {
-                        loadingDialog.Hide();
+                        loadingDialog.Dismiss();
                     });
                 })).Start();
             };

@@ -133,8 +133,8 @@ namespace TelleTia.Android
 						// without leaving the screen.
 						tbCode.Enabled = false;
 						global::Android.Views.InputMethods.InputMethodManager imm = (global::Android.Views.InputMethods.InputMethodManager)GetSystemService(Context.InputMethodService); 
-						// CurrentFocus can be null if no view has focus, which would throw here.
-						imm.HideSoftInputFromWindow(this.CurrentFocus.WindowToken, global::Android.Views.InputMethods.HideSoftInputFlags.NotAlways); 
+						// Disabling the field can leave no view with focus, so the field's own window is used.
+						imm.HideSoftInputFromWindow(tbCode.WindowToken, global::Android.Views.InputMethods.HideSoftInputFlags.NotAlways); 
 
 
 

@@ -146,67 +146,78 @@ namespace TelleTia.Android
 					sb.Append ("&n=" + System.Net.WebUtility.UrlEncode (x));
 					sb.Append ("&E=" + System.Net.WebUtility.UrlEncode (y));
 					sb.Append ("&L=" + System.Net.WebUtility.UrlEncode (defaultLanguage));
-					myReq = System.Net.WebRequest.Create(sb.ToString ());
-					myResp = myReq.GetResponse ();
-					resStream = myResp.GetResponseStream ();
-					mytextReader = new System.IO.StreamReader (resStream);
-					String responsetext = mytextReader.ReadToEnd ();
-					mytextReader.Close();
-					myResp.Close ();
-
-					if (responsetext.Contains ("Phone already exists")) {
-						var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
-						if (LoginActivity.language == "spanish") {
-							Dialog.SetMessage ("El número de teléfono que tu ingresaste ya existe.");
-						} else {
-							Dialog.SetMessage ("The Phone Number you entered already exists.");
+					// The request runs off the UI thread and its reply is handled back on it. A request
+					// that fails (no network, an error status) reads as an error.
+					var activity = this.Activity;
+					new System.Threading.Thread (() => {
+						String responsetext;
+						try {
+							myReq = System.Net.WebRequest.Create(sb.ToString ());
+							myResp = myReq.GetResponse ();
+							resStream = myResp.GetResponseStream ();
+							mytextReader = new System.IO.StreamReader (resStream);
+							responsetext = mytextReader.ReadToEnd ();
+							mytextReader.Close();
+							myResp.Close ();
+						} catch (Exception) {
+							responsetext = string.Empty;
 						}
-						Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+						activity.RunOnUiThread (() => {
+							if (responsetext.Contains ("Phone already exists")) {
+								var Dialog = new global::Android.App.AlertDialog.Builder (activity);
+								if (LoginActivity.language == "spanish") {
+									Dialog.SetMessage ("El número de teléfono que tu ingresaste ya existe.");
+								} else {
+									Dialog.SetMessage ("The Phone Number you entered already exists.");
+								}
+								Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+								});
+								Dialog.Create ().Show ();
+							} else if (responsetext.Contains ("Email already exists")) {
+								var Dialog = new global::Android.App.AlertDialog.Builder (activity);
+								if (LoginActivity.language == "spanish") {
+									Dialog.SetMessage ("El correo electrónico que tu ingresaste ya existe.");
+								} else {
+									Dialog.SetMessage ("The Email Address you entered already exists.");
+								}
+								Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+								});
+								Dialog.Create ().Show ();
+							} else if (responsetext.Contains ("Update Successful")) {
+								saveProfileData ();
+								if (LoginActivity.language == "spanish")
+								{
+									editButton.Text = "Editar Perfil";
+								}else{
+									editButton.Text = "Edit Profile";
+								}
+								tbUserName.Enabled = false;
+								tbPhoneNumber.Enabled = false;
+								tbEmailAddress.Enabled = false;
+								rg1.Enabled = false;
+								rb1.Enabled = false;
+								rb2.Enabled = false;
+								cancelButton.Visibility = ViewStates.Invisible;
+								LoginActivity.language = defaultLanguage;
+								if (LoginActivity.language == "spanish")
+								{
+									lblResults.Text = "Perfil Guardo Exitosamente";
+								}else{
+									lblResults.Text = "Profile Saved Successfully";
+								}
+							} else {
+								var Dialog = new global::Android.App.AlertDialog.Builder (activity);
+								if (LoginActivity.language == "spanish") {
+									Dialog.SetMessage ("Hubo un error actualizando tu cuenta. Por favor inténtalo de nuevo más tarde.");
+								} else {
+									Dialog.SetMessage ("There was an error updating your account. please try again later.");
+								}
+								Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+								});
+								Dialog.Create ().Show ();
+							}
 						});
-						Dialog.Create ().Show ();
-					} else if (responsetext.Contains ("Email already exists")) {
-						var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
-						if (LoginActivity.language == "spanish") {
-							Dialog.SetMessage ("El correo electrónico que tu ingresaste ya existe.");
-						} else {
-							Dialog.SetMessage ("The Email Address you entered already exists.");
-						}
-						Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
-						});
-						Dialog.Create ().Show ();
-					} else if (responsetext.Contains ("Update Successful")) {
-						saveProfileData ();
-						if (LoginActivity.language == "spanish")
-						{
-							editButton.Text = "Editar Perfil";
-						}else{
-							editButton.Text = "Edit Profile";
-						}
-						tbUserName.Enabled = false;
-						tbPhoneNumber.Enabled = false;
-						tbEmailAddress.Enabled = false;
-						rg1.Enabled = false;
-						rb1.Enabled = false;
-						rb2.Enabled = false;
-						cancelButton.Visibility = ViewStates.Invisible;
-						LoginActivity.language = defaultLanguage;
-						if (LoginActivity.language == "spanish")
-						{
-							lblResults.Text = "Perfil Guardo Exitosamente";
-						}else{
-							lblResults.Text = "Profile Saved Successfully";
-						}
-					} else {
-						var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
-						if (LoginActivity.language == "spanish") {
-							Dialog.SetMessage ("Hubo un error actualizando tu cuenta. Por favor inténtalo de nuevo más tarde.");
-						} else {
-							Dialog.SetMessage ("There was an error updating your account. please try again later.");
-						}
-						Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
-						});
-						Dialog.Create ().Show ();
-					}
+					}).Start ();
 				}
 			};
 
@@ -219,7 +230,7 @@ namespace TelleTia.Android
 			};
 
 			logoutButton.Click += delegate {
-				GetData.autoLoginOff(tbUserName.Text);
+				GetData.autoLoginOff(LoginActivity.loggedinUser);
 				LoginActivity.loggedinUser = string.Empty;
 				Activity.Finish();
 			};
@@ -273,7 +284,7 @@ namespace TelleTia.Android
 				command.CommandText = "UPDATE Profile set phonenumber = @phone, email = @email, language = @lang where username = @username";
 				command.Parameters.AddWithValue ("@phone", tbPhoneNumber.Text);
 				command.Parameters.AddWithValue ("@email", tbEmailAddress.Text);
-				command.Parameters.AddWithValue ("@username", tbUserName.Text);
+				command.Parameters.AddWithValue ("@username", LoginActivity.loggedinUser);
 				command.Parameters.AddWithValue ("@lang", defaultLanguage);
 
 				try 

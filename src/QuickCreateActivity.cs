@@ -65,6 +65,7 @@ namespace TelleTia.Android
 						cvv = GetData.Decrypt (reader ["cvv"].ToString ());
 						expdate = GetData.Decrypt (reader ["expdate"].ToString ());
 					}
+					reader.Close ();
 				} catch (Exception) {
 
 				}
@@ -87,165 +88,180 @@ namespace TelleTia.Android
 				var progressDialog = ProgressDialog.Show (this, tit, msg, true);
 				Regex r = new Regex ("^\\w+$");
 				new Thread (new ThreadStart (delegate {
-					if (tbPassengerName.Text.Length < 3) {
-						AlertDialog.Builder builder = new AlertDialog.Builder (this);
-						if (LoginActivity.language == "spanish") {
-							builder.SetMessage ("Por favor ingrese un nombre para el pasajero.(Necesita ser al menos 3 caracteres largo)");
-						} else {
-							builder.SetMessage ("Please enter a name for the passenger.(Must be atleast 3 characters long)");
-						}
-						builder.SetNeutralButton ("OK", delegate {
-						});
-
-						RunOnUiThread (() => {
-							builder.Create ().Show ();
-						});	
-					} else if (tbPassengerName.Text.Contains (" ")) {
-						AlertDialog.Builder builder = new AlertDialog.Builder (this);
-						if (LoginActivity.language == "spanish") {
-							builder.SetMessage ("Nombre del pasajero no puede tener espacios");
-						} else {
-							builder.SetMessage ("Passenger name cannot have spaces.");
-						}
-						builder.SetNeutralButton ("OK", delegate {
-						});
-
-						RunOnUiThread (() => {
-							builder.Create ().Show ();
-						});	
-					} else if (!r.IsMatch (tbPassengerName.Text)) {
-						AlertDialog.Builder builder = new AlertDialog.Builder (this);
-						if (LoginActivity.language == "spanish") {
-							builder.SetMessage ("Nombre del pasajero tiene caracteres invalidos");
-						} else {
-							builder.SetMessage ("Passenger name has invalid characters");
-						}
-						builder.SetNeutralButton ("OK", delegate {
-						});
-
-						RunOnUiThread (() => {
-							builder.Create ().Show ();
-						});
-					}else if (tbPhoneNumber.Text.Length < 10 || tbPhoneNumber.Text.Length > 10) {
-						AlertDialog.Builder builder = new AlertDialog.Builder (this);
-						if (LoginActivity.language == "spanish") {
-							builder.SetMessage ("Tu numero de telefono necesita ser 10 digitos.(Por favor incluye codigo de area)");	
-						} else {
-							builder.SetMessage ("Your phone number must be 10 digits long.(please include area code)");
-						}
-						builder.SetNeutralButton ("OK", delegate {
-						});
-
-						RunOnUiThread (() => {
-							builder.Create ().Show ();
-						});
-					} else if (tbAddress.Text.Length < 1) {
-						AlertDialog.Builder builder = new AlertDialog.Builder (this);
-						if (LoginActivity.language == "spanish") {
-							builder.SetMessage ("Por favor ingresa direccion de donde ser recogido");
-						} else {
-							builder.SetMessage ("Please enter an address to be picked up at.");
-						}
-						builder.SetNeutralButton ("OK", delegate {
-						});
-
-						RunOnUiThread (() => {
-							builder.Create ().Show ();
-						});
-					} else if (!GetData.checkValidity (ccnum, cvv, expdate)) {
-						AlertDialog.Builder builder = new AlertDialog.Builder (this);
-						if (LoginActivity.language == "spanish") {
-							builder.SetMessage ("Incapaz de procesar la tarjeta en tu expediente. Por favor actualiza tu tarjea e intenta de nuevo.");
-						} else {
-							builder.SetMessage ("Unable to process the card you have on file. Please update your card and try again.");
-						}
-						builder.SetNeutralButton ("OK", delegate {
-						});
-
-						RunOnUiThread (() => {
-							builder.Create ().Show ();
-						});
-						NewCardActivity.updadtingCard = true;
-						Intent intent4 = new Intent (Application.Context, typeof(NewCardActivity));
-						StartActivity (intent4);
-					} else {
-						WebRequest request;
-						WebResponse response;
-						Stream dataStream;
-						StreamReader reader;
-						String pickupAddress = tbAddress.Text.ToString ();
-						String pNumber = tbPhoneNumber.Text.ToString ();
-						String pName = tbPassengerName.Text.ToString ();
-						DateTime utc = DateTime.UtcNow;
-						DateTime cst = TimeZoneInfo.ConvertTime (utc, TimeZoneInfo.Utc, TimeZoneInfo.FindSystemTimeZoneById (TimeZoneInfo.Local.Id));
-						TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById (TimeZoneInfo.Local.Id).GetUtcOffset (cst);
-						cst = GetData.RoundUp (System.DateTime.Parse (cst.ToString ()), TimeSpan.FromMinutes (5));
-						StringBuilder builder = new StringBuilder ();
-						String TRConnect = "https://orders.cabservice.example/newres.aspx?";
-						builder.Append (TRConnect);
-						builder.Append ("a=" + Uri.EscapeDataString (pickupAddress));
-						builder.Append ("&p=" + Uri.EscapeDataString (pName));
-						builder.Append ("&n=" + Uri.EscapeDataString (pNumber));
-						builder.Append ("&t=" + Uri.EscapeDataString (cst.ToString ()));
-						builder.Append ("&u=" + Uri.EscapeDataString (LoginActivity.loggedinUser ?? string.Empty));
-						builder.Append ("&vt=SEDAN");
-						builder.Append ("&pc=");
-						request = WebRequest.Create (builder.ToString ());
-						response = request.GetResponse ();
-						dataStream = response.GetResponseStream ();
-						reader = new StreamReader (dataStream);
-						string responseData = reader.ReadToEnd ();
-
-						reader.Close ();
-						response.Close ();
-						if (responseData.Contains ("RID:")) {
-							String afterRid = responseData.Substring (responseData.IndexOf ("RID:"));
-							String beforeRid = responseData.Substring (responseData.IndexOf (":RID"));
-							String rid = responseData.Substring (responseData.IndexOf ("RID:") + 4, (afterRid.Length - 4) - beforeRid.Length);
-							var conn2 = new SqliteConnection ("Data Source=" + dbPath);
-							string[] commands = new string[] { "INSERT INTO [Reservations] " +
-								"(RID, name, phone, puaddress, putime) VALUES (@rid, @name, @phone, @puaddress, @putime)"
-							};
-
-							conn2.Open ();
-							foreach (string commandString in commands) {
-								using (var command = conn2.CreateCommand ()) {
-									command.CommandText = commandString;
-									command.Parameters.AddWithValue ("@rid", rid);
-									command.Parameters.AddWithValue ("@name", pName);
-									command.Parameters.AddWithValue ("@phone", pNumber);
-									command.Parameters.AddWithValue ("@puaddress", pickupAddress);
-									command.Parameters.AddWithValue ("@putime", cst);
-									try {
-										command.ExecuteNonQuery ();
-									} catch (Exception) {
-
-									}
-									conn2.Close ();
-									StatusActivity.sRid = rid;
-									StatusActivity.sPhone = pNumber;
-									StatusActivity.fromQuick = true;
-									StatusActivity.fromOrder = true;
-									Intent intent3 = new Intent (Application.Context, typeof(StatusActivity));
-									StartActivity (intent3);
-								}
-							}
-						} else {
-							AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
+					// A request that fails (no network, an error status) leaves the order uncreated.
+					try {
+						if (tbPassengerName.Text.Length < 3) {
+							AlertDialog.Builder builder = new AlertDialog.Builder (this);
 							if (LoginActivity.language == "spanish") {
-								builder2.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
+								builder.SetMessage ("Por favor ingrese un nombre para el pasajero.(Necesita ser al menos 3 caracteres largo)");
 							} else {
-								builder2.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
+								builder.SetMessage ("Please enter a name for the passenger.(Must be atleast 3 characters long)");
 							}
-							builder2.SetNeutralButton ("OK", delegate {
+							builder.SetNeutralButton ("OK", delegate {
 							});
+
 							RunOnUiThread (() => {
-								builder2.Create ().Show ();
+								builder.Create ().Show ();
+							});	
+						} else if (tbPassengerName.Text.Contains (" ")) {
+							AlertDialog.Builder builder = new AlertDialog.Builder (this);
+							if (LoginActivity.language == "spanish") {
+								builder.SetMessage ("Nombre del pasajero no puede tener espacios");
+							} else {
+								builder.SetMessage ("Passenger name cannot have spaces.");
+							}
+							builder.SetNeutralButton ("OK", delegate {
 							});
+
+							RunOnUiThread (() => {
+								builder.Create ().Show ();
+							});	
+						} else if (!r.IsMatch (tbPassengerName.Text)) {
+							AlertDialog.Builder builder = new AlertDialog.Builder (this);
+							if (LoginActivity.language == "spanish") {
+								builder.SetMessage ("Nombre del pasajero tiene caracteres invalidos");
+							} else {
+								builder.SetMessage ("Passenger name has invalid characters");
+							}
+							builder.SetNeutralButton ("OK", delegate {
+							});
+
+							RunOnUiThread (() => {
+								builder.Create ().Show ();
+							});
+						}else if (tbPhoneNumber.Text.Length < 10 || tbPhoneNumber.Text.Length > 10) {
+							AlertDialog.Builder builder = new AlertDialog.Builder (this);
+							if (LoginActivity.language == "spanish") {
+								builder.SetMessage ("Tu numero de telefono necesita ser 10 digitos.(Por favor incluye codigo de area)");	
+							} else {
+								builder.SetMessage ("Your phone number must be 10 digits long.(please include area code)");
+							}
+							builder.SetNeutralButton ("OK", delegate {
+							});
+
+							RunOnUiThread (() => {
+								builder.Create ().Show ();
+							});
+						} else if (tbAddress.Text.Length < 1) {
+							AlertDialog.Builder builder = new AlertDialog.Builder (this);
+							if (LoginActivity.language == "spanish") {
+								builder.SetMessage ("Por favor ingresa direccion de donde ser recogido");
+							} else {
+								builder.SetMessage ("Please enter an address to be picked up at.");
+							}
+							builder.SetNeutralButton ("OK", delegate {
+							});
+
+							RunOnUiThread (() => {
+								builder.Create ().Show ();
+							});
+						} else if (!GetData.checkValidity (ccnum, cvv, expdate)) {
+							AlertDialog.Builder builder = new AlertDialog.Builder (this);
+							if (LoginActivity.language == "spanish") {
+								builder.SetMessage ("Incapaz de procesar la tarjeta en tu expediente. Por favor actualiza tu tarjea e intenta de nuevo.");
+							} else {
+								builder.SetMessage ("Unable to process the card you have on file. Please update your card and try again.");
+							}
+							builder.SetNeutralButton ("OK", delegate {
+							});
+
+							RunOnUiThread (() => {
+								builder.Create ().Show ();
+							});
+							NewCardActivity.updadtingCard = true;
+							Intent intent4 = new Intent (Application.Context, typeof(NewCardActivity));
+							StartActivity (intent4);
+						} else {
+							WebRequest request;
+							WebResponse response;
+							Stream dataStream;
+							StreamReader reader;
+							String pickupAddress = tbAddress.Text.ToString ();
+							String pNumber = tbPhoneNumber.Text.ToString ();
+							String pName = tbPassengerName.Text.ToString ();
+							DateTime utc = DateTime.UtcNow;
+							DateTime cst = TimeZoneInfo.ConvertTime (utc, TimeZoneInfo.Utc, TimeZoneInfo.FindSystemTimeZoneById (TimeZoneInfo.Local.Id));
+							TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById (TimeZoneInfo.Local.Id).GetUtcOffset (cst);
+							cst = GetData.RoundUp (System.DateTime.Parse (cst.ToString ()), TimeSpan.FromMinutes (5));
+							StringBuilder builder = new StringBuilder ();
+							String TRConnect = "https://orders.cabservice.example/newres.aspx?";
+							builder.Append (TRConnect);
+							builder.Append ("a=" + Uri.EscapeDataString (pickupAddress));
+							builder.Append ("&p=" + Uri.EscapeDataString (pName));
+							builder.Append ("&n=" + Uri.EscapeDataString (pNumber));
+							builder.Append ("&t=" + Uri.EscapeDataString (cst.ToString ()));
+							builder.Append ("&u=" + Uri.EscapeDataString (LoginActivity.loggedinUser ?? string.Empty));
+							builder.Append ("&vt=SEDAN");
+							builder.Append ("&pc=");
+							request = WebRequest.Create (builder.ToString ());
+							response = request.GetResponse ();
+							dataStream = response.GetResponseStream ();
+							reader = new StreamReader (dataStream);
+							string responseData = reader.ReadToEnd ();
+
+							reader.Close ();
+							response.Close ();
+							if (responseData.Contains ("RID:")) {
+								String afterRid = responseData.Substring (responseData.IndexOf ("RID:"));
+								String beforeRid = responseData.Substring (responseData.IndexOf (":RID"));
+								String rid = responseData.Substring (responseData.IndexOf ("RID:") + 4, (afterRid.Length - 4) - beforeRid.Length);
+								var conn2 = new SqliteConnection ("Data Source=" + dbPath);
+								string[] commands = new string[] { "INSERT INTO [Reservations] " +
+									"(RID, name, phone, puaddress, putime) VALUES (@rid, @name, @phone, @puaddress, @putime)"
+								};
+
+								conn2.Open ();
+								foreach (string commandString in commands) {
+									using (var command = conn2.CreateCommand ()) {
+										command.CommandText = commandString;
+										command.Parameters.AddWithValue ("@rid", rid);
+										command.Parameters.AddWithValue ("@name", pName);
+										command.Parameters.AddWithValue ("@phone", pNumber);
+										command.Parameters.AddWithValue ("@puaddress", pickupAddress);
+										command.Parameters.AddWithValue ("@putime", cst);
+										try {
+											command.ExecuteNonQuery ();
+										} catch (Exception) {
+
+										}
+										conn2.Close ();
+										StatusActivity.sRid = rid;
+										StatusActivity.sPhone = pNumber;
+										StatusActivity.fromQuick = true;
+										StatusActivity.fromOrder = true;
+										Intent intent3 = new Intent (Application.Context, typeof(StatusActivity));
+										StartActivity (intent3);
+									}
+								}
+							} else {
+								AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
+								if (LoginActivity.language == "spanish") {
+									builder2.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
+								} else {
+									builder2.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
+								}
+								builder2.SetNeutralButton ("OK", delegate {
+								});
+								RunOnUiThread (() => {
+									builder2.Create ().Show ();
+								});
+							}
 						}
+					} catch (Exception) {
+						AlertDialog.Builder builder = new AlertDialog.Builder (this);
+						if (LoginActivity.language == "spanish") {
+							builder.SetMessage ("Incapaz de crear orden. Por favor intentalo mas tarde.");
+						} else {
+							builder.SetMessage ("Unable to create order. Please try again later.");
+						}
+						builder.SetNeutralButton ("OK", delegate {
+						});
+						RunOnUiThread (() => {
+							builder.Create ().Show ();
+						});
 					}
 					RunOnUiThread (() => {
-						progressDialog.Hide ();
+						progressDialog.Dismiss ();
 					});
 				})).Start ();
 			};

@@ -26,6 +26,8 @@ namespace TelleTia.Android
 		private string currentLong = "0.00";
 		private string oldLat;
 		private string oldLong;
+		// Set while a GPS fix writes the address, so that only the user's typing stops the updates.
+		private bool fromLocation;
 		public static string quickAddress;
 		public static LatLng startLocation = new LatLng(38.5342, -77.0211);
 		public static ArrayAdapter<string> autoCompleteAdapter;
@@ -49,7 +51,8 @@ namespace TelleTia.Android
 
 			addressText = view.FindViewById<AutoCompleteTextView>(Resource.Id.tbAutoAddress);
 			addressText.TextChanged += delegate(object sender, global::Android.Text.TextChangedEventArgs e) {
-				locMgr.RemoveUpdates(this);
+				if (!fromLocation)
+					locMgr.RemoveUpdates(this);
 				autoCompleteAdapter = new ArrayAdapter<string>(global::Android.App.Application.Context, global::Android.Resource.Layout.SimpleDropDownItem1Line, getAddresses (addressText.Text));
 				addressText.Adapter = autoCompleteAdapter;
 			};
@@ -122,11 +125,11 @@ namespace TelleTia.Android
 				CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition (cameraPosition);
 				MapFragment myMap = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
 				GoogleMap googleMap = myMap.Map;
-				googleMap.Clear();
 				MarkerOptions markerOpt1 = new MarkerOptions();
 				markerOpt1.SetPosition(latLng);
 				markerOpt1.SetTitle(addressText.Text);
 				if (googleMap != null) {
+					googleMap.Clear();
 					googleMap.MoveCamera (cameraUpdate);
 					googleMap.AddMarker (markerOpt1);
 				}
@@ -175,7 +178,9 @@ namespace TelleTia.Android
 			oldLong = currentLong;
 			currentLat = location.Latitude.ToString ();
 			currentLong = location.Longitude.ToString ();
+			fromLocation = true;
 			addressText.Text = GeoCoding.getAddress (location.Latitude.ToString (), location.Longitude.ToString ());
+			fromLocation = false;
 			try{
 				if (myLocation < 5 && (GeoCoding.GetDistance(System.Convert.ToDecimal(currentLat), System.Convert.ToDecimal(currentLong), System.Convert.ToDecimal(oldLat), System.Convert.ToDecimal(oldLong))) > System.Convert.ToDecimal(.01) ){
 					LatLng latLng = new LatLng(location.Latitude, location.Longitude) ;

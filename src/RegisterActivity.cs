@@ -168,14 +168,20 @@ namespace TelleTia.Android
 						// picked it is null and is sent as an empty value.
 						parameters.Append("&L=" + EncodeQueryValue(defaultLanguage));
 			
-						request = WebRequest.Create (parameters.ToString ());
-					response = request.GetResponse ();
-					Stream stream = response.GetResponseStream ();
-						reader = new StreamReader (stream);
-						string result = reader.ReadToEnd ();
+						string result;
+						// A request that fails (no network, an error status) falls to the generic error.
+						try {
+							request = WebRequest.Create (parameters.ToString ());
+							response = request.GetResponse ();
+							Stream stream = response.GetResponseStream ();
+							reader = new StreamReader (stream);
+							result = reader.ReadToEnd ();
 
-						reader.Close ();
-						response.Close();
+							reader.Close ();
+							response.Close();
+						} catch (Exception) {
+							result = string.Empty;
+						}
 
 						// The outcome is read by searching the response body for fixed phrases;
 						// any other text, including an empty body, falls to the generic error.
@@ -206,7 +212,7 @@ namespace TelleTia.Android
 
 						}
 					}
-					RunOnUiThread(() => progressDialog.Hide());
+					RunOnUiThread(() => progressDialog.Dismiss());
 				})).Start();
 			};
 		}

@@ -2066,6 +2066,12 @@ namespace TelleTia.Android {
 			
 			// aapt resource value: 0x7f0b0121
 			public const int username = 2131427617;
+			
+			// aapt resource value: 0x7f0b0122
+			public const int datePicker = 2131427618;
+			
+			// aapt resource value: 0x7f0b0123
+			public const int timePicker = 2131427619;
 		}
 		
 		public partial class Integer {

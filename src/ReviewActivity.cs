@@ -72,32 +72,37 @@ namespace TelleTia.Android
 					sbl.Append("&cr=" + QueryValue(ratingBar2.Rating.ToString()));
 					sbl.Append("&c=" + QueryValue(tbComments.Text.Trim()));
 		
-					request = WebRequest.Create(sbl.ToString());
+					string outtie;
+					// A request that fails (no network, an error status) reads as a review not posted.
+					try {
+						request = WebRequest.Create(sbl.ToString());
 
-					response = request.GetResponse();
-					var left = response.GetResponseStream();
+						response = request.GetResponse();
+						var left = response.GetResponseStream();
 
-					sRead = new StreamReader(left);
+						sRead = new StreamReader(left);
 
-					string outtie = sRead.ReadToEnd();
-					sRead.Close();
-					response.Close();	
+						outtie = sRead.ReadToEnd();
+						sRead.Close();
+						response.Close();	
+					} catch (Exception) {
+						outtie = string.Empty;
+					}
 											
 					// Success is detected only by this exact phrase in the response body; anything
 					// else shows the retry message.
 					if (outtie.Contains("Review Posted!")){
 						AlertDialog.Builder builder = new AlertDialog.Builder(this);
 						builder.SetMessage("Thank you! Your review has been posted!");
+						// The screen closes once the message is read.
 						builder.SetNeutralButton("OK", delegate {
-						return;
+						Finish();
 						});
 						this.RunOnUiThread(() => {builder.Create().Show();});
 						
 						// Both flags are set so either status screen stops offering a review.
 						StatusActivity.isReviewed = true;
 						StatusFragment.isReviewed = true;
-						
-						Finish();
 						
 					}else {
 						AlertDialog.Builder builder = new AlertDialog.Builder(this);
@@ -107,7 +112,7 @@ namespace TelleTia.Android
 						});
 						this.RunOnUiThread(() => {builder.Create().Show();});
 					}
-					this.RunOnUiThread(() => {progressDialog.Hide();});
+					this.RunOnUiThread(() => {progressDialog.Dismiss();});
 				})).Start ();
 			};
 	

@@ -100,34 +100,40 @@ namespace TelleTia.Android
 
 				alert.SetMessage (cancelMessage);
 
-				// Runs the cancel request on the UI thread inside the dialog callback. The
+				// Runs the cancel request on a worker thread from the dialog callback. The
 				// response body is not checked; the new status reaches the screen with the next
-				// poll.
-				alert.SetPositiveButton ("Yes", (sender, args) =>
+				// poll. A request that fails leaves the text as it is until that poll.
+				alert.SetPositiveButton ("Yes", (sender, args) => new Thread (() =>
 					{	
-					// Query web server
-					string url = "https://orders.example/cancel.aspx?";
+					try {
+						// Query web server
+						string url = "https://orders.example/cancel.aspx?";
 
-					StringBuilder sb = new StringBuilder();
-					sb.Append(url);
-					sb.Append("&r="+sRid);
+						StringBuilder sb = new StringBuilder();
+						sb.Append(url);
+						sb.Append("&r="+sRid);
 
-					WebRequest req  = WebRequest.Create(sb.ToString());
-					WebResponse resp = req.GetResponse();
+						WebRequest req  = WebRequest.Create(sb.ToString());
+						WebResponse resp = req.GetResponse();
 
-					Stream stream = resp.GetResponseStream();
-					StreamReader sr   = new StreamReader(stream);
+						Stream stream = resp.GetResponseStream();
+						StreamReader sr   = new StreamReader(stream);
 
-					string all = sr.ReadToEnd();
-					sr.Close();
-					resp.Close();
-
-					if(LoginActivity.language == "spanish"){
-						textInput.Text = "Cancelando orden...";
-					}else{
-						textInput.Text = "Cancelling order...";
+						string all = sr.ReadToEnd();
+						sr.Close();
+						resp.Close();
+					}catch(Exception){
+						return;
 					}
-				});
+
+					RunOnUiThread (() => {
+						if(LoginActivity.language == "spanish"){
+							textInput.Text = "Cancelando orden...";
+						}else{
+							textInput.Text = "Cancelling order...";
+						}
+					});
+				}).Start ());
 
 				alert.SetNegativeButton ("No", (sender, args) =>
 					{	
@@ -184,7 +190,7 @@ namespace TelleTia.Android
 				}else{
 					textInput.Text = "No current order found. please create a new order.";
 				}
-				btnCancel.Visibility = ViewStates.Visible;
+				btnCancel.Visibility = ViewStates.Invisible;
 			}
 		}
 
@@ -202,7 +208,7 @@ namespace TelleTia.Android
 		}
 
 		/// <summary>
-		/// Runs on a thread-pool thread; loadData moves the work onto the UI thread.
+		/// Runs on a thread-pool thread; loadData moves the view updates onto the UI thread.
 		/// </summary>
 		void callBack(object state){
 			//when the call back is invoked. update the info. 
@@ -211,11 +217,11 @@ namespace TelleTia.Android
 
 		void loadData(){
 
-			// The whole request and parse run on the UI thread, so the screen waits for each
-			// response. Any failure, whether network or parse, shows the reconnecting message and
-			// is retried on the next tick.
-			RunOnUiThread(() =>{
-				try{
+			// The request runs on this thread and only the parse on the UI thread, so the screen
+			// does not wait for the response. Any failure, whether network or parse, shows the
+			// reconnecting message and is retried on the next tick.
+			string all;
+			try{
 				// Query web server
 				string url = "https://orders.example/orderdetails.aspx?";
 
@@ -229,10 +235,16 @@ namespace TelleTia.Android
 				Stream stream = resp.GetResponseStream();
 				StreamReader sr   = new StreamReader(stream);
 
-				string all = sr.ReadToEnd();
+				all = sr.ReadToEnd();
 
 				sr.Close();
 				resp.Close();
+			}catch(Exception){
+				// An empty reply has none of the codes, so the parse below fails into its catch.
+				all = string.Empty;
+			}
+			RunOnUiThread(() =>{
+				try{
 
 				/*========================Get information from string response========================*/
 				

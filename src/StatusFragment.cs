@@ -84,37 +84,51 @@ namespace TelleTia.Android
                         // cancelMessage is set by loadData from the last polled status. Until the
                         // first poll has finished it is null, and the dialog shows no message.
                         builder.SetMessage(cancelMessage);
-                        // The cancel request runs synchronously in the dialog handler, on the UI
-                        // thread. The reply body is read but not checked. The text only says
-                        // cancelling, and the next status poll shows the result.
+                        // The cancel request runs on a worker thread started from the dialog
+                        // handler. The reply body is read but not checked. The text only says
+                        // cancelling, and the next status poll shows the result. A request that
+                        // fails leaves the text as it is until that poll.
                         builder.SetPositiveButton("Yes", new EventHandler<DialogClickEventArgs>((sender, ev) =>
                             {
-                                WebRequest req;
-                                WebResponse rsp;
-                                StreamReader rdr;
-                                StringBuilder sb = new StringBuilder();
-                                Stream strm;
-                                string uri = "https://dispatch.example/cancel.aspx?";
-                                sb.Append(uri);
-                                sb.Append("&r=" + sRid);
-
-
-                                req = WebRequest.Create(sb.ToString());
-                                rsp = req.GetResponse();
-
-                                strm = rsp.GetResponseStream();
-                                rdr = new StreamReader(strm);
-                                String page = rdr.ReadToEnd();
-                                rdr.Close();
-                                rsp.Close();
-                                if (LoginActivity.language == "spanish")
+                                var activity = Activity;
+                                new Thread(() =>
                                 {
-                                    textInput.Text = "Cancelando orden...";
-                                }
-                                else
-                                {
-                                    textInput.Text = "Cancelling order...";
-                                }
+                                    WebRequest req;
+                                    WebResponse rsp;
+                                    StreamReader rdr;
+                                    StringBuilder sb = new StringBuilder();
+                                    Stream strm;
+                                    string uri = "https://dispatch.example/cancel.aspx?";
+                                    sb.Append(uri);
+                                    sb.Append("&r=" + sRid);
+
+                                    try
+                                    {
+                                        req = WebRequest.Create(sb.ToString());
+                                        rsp = req.GetResponse();
+
+                                        strm = rsp.GetResponseStream();
+                                        rdr = new StreamReader(strm);
+                                        String page = rdr.ReadToEnd();
+                                        rdr.Close();
+                                        rsp.Close();
+                                    }
+                                    catch (Exception)
+                                    {
+                                        return;
+                                    }
+                                    activity.RunOnUiThread(() =>
+                                    {
+                                        if (LoginActivity.language == "spanish")
+                                        {
+                                            textInput.Text = "Cancelando orden...";
+                                        }
+                                        else
+                                        {
+                                            textInput.Text = "Cancelling order...";
+                                        }
+                                    });
+                                }).Start();
                             }));
                         builder.SetNegativeButton("No", new EventHandler<DialogClickEventArgs>((sender, ev) =>
                             {
@@ -172,36 +186,46 @@ namespace TelleTia.Android
         {
 
 
-            // The whole body, including the blocking web request, runs on the UI thread. It is
-            // posted there because the timer callback runs on a pool thread and the views may only
-            // be touched from the UI thread.
-            Activity.RunOnUiThread(() =>
+            // The web request runs here, on the timer's pool thread. The rest is posted to the UI
+            // thread because the views may only be touched from there.
+            var activity = Activity;
+            String page;
+            try
+            {
+                WebRequest req;
+                WebResponse rsp;
+                StreamReader rdr;
+                StringBuilder sb = new StringBuilder();
+                Stream strm;
+                string uri = "https://dispatch.example/orderdetails.aspx?";
+                sb.Append(uri);
+
+                sb.Append("id=" + sRid);
+
+
+                req = WebRequest.Create(sb.ToString());
+                rsp = req.GetResponse();
+
+                strm = rsp.GetResponseStream();
+                rdr = new StreamReader(strm);
+                page = rdr.ReadToEnd();
+                rdr.Close();
+                rsp.Close();
+            }
+            catch (Exception e)
+            {
+                // An empty reply has none of the codes, so the parse below fails into its catch.
+                page = string.Empty;
+            }
+            activity.RunOnUiThread(() =>
             {
 
 
                 // Any failure here shows the "reconnecting" text, including a missing field code
-                // or unparsable coordinates. The next timer tick then tries again.
+                // or unparsable coordinates, and a request that failed. The next timer tick then
+                // tries again.
                 try
                 {
-                    WebRequest req;
-                    WebResponse rsp;
-                    StreamReader rdr;
-                    StringBuilder sb = new StringBuilder();
-                    Stream strm;
-                    string uri = "https://dispatch.example/orderdetails.aspx?";
-                    sb.Append(uri);
-
-                    sb.Append("id=" + sRid);
-
-
-                    req = WebRequest.Create(sb.ToString());
-                    rsp = req.GetResponse();
-
-                    strm = rsp.GetResponseStream();
-                    rdr = new StreamReader(strm);
-                    String page = rdr.ReadToEnd();
-                    rdr.Close();
-                    rsp.Close();
 
 
                     // The reply is read as a chain of codes in this order: PA:, PT:, ST:, CN:,

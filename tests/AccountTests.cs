@@ -36,7 +36,9 @@ namespace Tests
 				Assert.Contains ("dialog: Please enter a password.(Must be at least 6 characters)", app.Do ("press OK", "type phoneNumber " + App.PhoneOf (user), "type password secre", "tap registerButton"));
 				Assert.Contains ("dialog: Passwords do not match!", app.Do ("press OK", "type password secret", "tap registerButton"));
 				Assert.Contains ("dialog: Please enter a valid email address.", app.Do ("press OK", "type confirmPassword secret", "tap registerButton"));
-				Assert.StartsWith ("LoginActivity", app.Do ("press OK", "type email " + user + "@example.com", "tap registerButton"));
+				app.Do ("press OK", "type email " + user + "@example.com");
+				Assert.Contains ("dialog: There was an error creating the account, please try again.", app.DoOffline ("tap registerButton"));
+				Assert.StartsWith ("LoginActivity", app.Do ("press OK", "tap registerButton"));
 				Assert.Contains ("dialog: Account already exsists!", app.Do ("tap btnRegister", "type username " + user, "type phoneNumber 5555550000",
 					"type email other@example.com", "type password secret", "type confirmPassword secret", "tap registerButton"));
 			}
@@ -61,6 +63,8 @@ namespace Tests
 				Assert.Contains ("dialog: Login Failed, please try again. [OK]", screen);
 				screen = app.Do ("press OK", "type tbUserName nobody" + user, "type tbPassword secret1", "tap btnSignIn");
 				Assert.Contains ("dialog: Login Failed, please try again. [OK]", screen);
+				app.Do ("press OK", "type tbUserName " + user);
+				Assert.Contains ("dialog: Login Failed, please try again. [OK]", app.DoOffline ("tap btnSignIn"));
 			}
 		}
 
@@ -75,8 +79,9 @@ namespace Tests
 				Assert.StartsWith ("ForgotPasswordActivity", screen);
 				Assert.Contains ("dialog: Unable to find your email address. please try again or register a new account.", screen);
 				screen = app.Do ("press OK", "type fpEmailAddress " + user + "@example.com", "tap fpRecoverPasswordButton");
-				Assert.StartsWith ("LoginActivity", screen);
+				Assert.StartsWith ("ForgotPasswordActivity", screen);
 				Assert.Contains ("dialog: You should recieve an email with your username and a temporary password shortly.", screen);
+				Assert.StartsWith ("LoginActivity", app.Do ("press OK"));
 			}
 		}
 	}

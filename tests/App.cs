@@ -115,6 +115,17 @@ namespace Tests
 			}
 		}
 
+		// A command during which the servers can't be reached.
+		public string DoOffline (string command)
+		{
+			Environment.SetEnvironmentVariable (Phone.ServerSetting, "http://127.0.0.1:1/");
+			try {
+				return Do (command);
+			} finally {
+				Environment.SetEnvironmentVariable (Phone.ServerSetting, Server.Address);
+			}
+		}
+
 		static Backend StartServer ()
 		{
 			var probe = new TcpListener (IPAddress.Loopback, 0);

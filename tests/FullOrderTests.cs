@@ -30,8 +30,8 @@ namespace Tests
 				Assert.StartsWith ("FullResActivity (FullRes)", screen);
 				Assert.Contains ("fullres_et_username EditText \"" + user + "\"", screen);
 				Assert.Contains ("fullres_et_phonenumber EditText \"" + App.PhoneOf (user) + "\"", screen);
-				Assert.Contains ("fullres_button_setDate Button \"" + DateTime.Today.ToString ("d") + "\"", screen);
 				var inAnHour = DateTime.Now.AddHours (1);
+				Assert.Contains ("fullres_button_setDate Button \"" + inAnHour.ToString ("d") + "\"", screen);
 				Assert.Contains ("fullres_button_setTime Button \"" + (inAnHour.Hour % 12 == 0 ? 12 : inAnHour.Hour % 12) + ":", screen);
 
 				Assert.Contains ("dialog: Please enter a name.(Must be at least 3 charactes)", app.Do ("type fullres_et_username al", "tap fullres_button_next"));
@@ -40,7 +40,7 @@ namespace Tests
 				Assert.Contains ("dialog: Your phone number must be 10 digits long.(please include area code)", app.Do ("press OK", "type fullres_et_username alice", "type fullres_et_phonenumber 555555010", "tap fullres_button_next"));
 
 				var day = DateTime.Today.AddDays (7);
-				Assert.Contains ("date picker: " + DateTime.Today.ToString ("yyyy-MM-dd"), app.Do ("press OK", "type fullres_et_phonenumber 5555550101", "tap fullres_button_setDate"));
+				Assert.Contains ("date picker: " + inAnHour.ToString ("yyyy-MM-dd"), app.Do ("press OK", "type fullres_et_phonenumber 5555550101", "tap fullres_button_setDate"));
 				screen = app.Do ("date " + day.ToString ("yyyy-MM-dd"), "tap fullres_button_setTime", "time 14:07");
 				Assert.Contains ("fullres_button_setDate Button \"" + day.ToString ("d") + "\"", screen);
 				Assert.Contains ("fullres_button_setTime Button \"2:07 PM\"", screen);
@@ -59,8 +59,9 @@ namespace Tests
 				foreach (var value in new[] { "alice", "5555550101", day.Add (new TimeSpan (14, 10, 0)).ToString (), Main, Market, "child seat", "Card", "MINIVAN" })
 					Assert.Contains ("TextView \"" + value + "\"\n", screen);
 				screen = app.Do ("tap btnFullConfirm");
-				Assert.StartsWith ("PaymentActivity", screen);
+				Assert.StartsWith ("FullCreateActivity", screen);
 				Assert.Contains ("dialog: Unable to process the card you have on file. please update your credit card and try again.", screen);
+				Assert.StartsWith ("PaymentActivity", app.Do ("press OK"));
 			}
 		}
 
@@ -74,6 +75,8 @@ namespace Tests
 				app.Do ("tab 1", "tap tbNewFromAddress", "fix 38.5342 -77.0211", "tap addaddress_button_add");
 				app.Do ("tap tbNewToAddress", "type addaddress_et_address market", "item addaddress_et_address 0", "tap addaddress_button_add");
 				app.Do ("item listview1 2", "type tbSpecial wheelchair ramp", "tap nextButton", "tap fullres_button_next", "type txtCode welcome5", "tap btnApply", "press OK", "tap usecardButton");
+				Assert.Contains ("dialog: Unable to create order. Please try again later.", app.DoOffline ("tap btnFullConfirm"));
+				app.Do ("press OK");
 				Assert.StartsWith ("StatusActivity", app.DoApproved ("tap btnFullConfirm"));
 				var order = App.Server.Orders.Last (o => o.User == user);
 				Assert.Equal (new[] { Main, Market, "wheelchair ramp", "WHEELCHAIR VAN", "welcome5" }, new[] { "a", "d", "r", "vt", "pc" }.Select (p => order.Parameters [p]));

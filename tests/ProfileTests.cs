@@ -13,6 +13,8 @@ namespace Tests
 				app.SignUp (other);
 				app.Do ("tab 3", "tap btnLogout");
 				app.SignUp (user);
+				const string password = "SELECT password FROM Profile WHERE username = @value";
+				Assert.NotEqual (App.Query (password, other), App.Query (password, user));
 				var screen = app.Do ("tab 3");
 				Assert.Contains ("tbNameEdit EditText \"" + user + "\" disabled", screen);
 				Assert.Contains ("tbPhoneEdit EditText \"" + App.PhoneOf (user) + "\" disabled", screen);
@@ -31,7 +33,9 @@ namespace Tests
 				Assert.Contains ("dialog: The Phone Number you entered already exists.", screen);
 				screen = app.Do ("press OK", "type tbPhoneEdit 5550000000", "type tbEmailEdit " + other + "@example.com", "tap btnEdit");
 				Assert.Contains ("dialog: The Email Address you entered already exists.", screen);
-				screen = app.Do ("press OK", "type tbEmailEdit " + user + "@example.com", "tap btnEdit");
+				app.Do ("press OK", "type tbEmailEdit " + user + "@example.com");
+				Assert.Contains ("dialog: There was an error updating your account. please try again later.", app.DoOffline ("tap btnEdit"));
+				screen = app.Do ("press OK", "tap btnEdit");
 				Assert.Contains ("lblResults TextView \"Profile Saved Successfully\"", screen);
 				Assert.Contains ("tbPhoneEdit EditText \"5550000000\" disabled", screen);
 				Assert.Contains ("tbPhoneEdit EditText \"5550000000\" disabled", app.Do ("tab 0", "tab 3"));
@@ -67,11 +71,14 @@ namespace Tests
 				Assert.Contains ("dialog: Your new password must be atleast 6 characters long.", screen);
 				screen = app.Do ("press OK", "type cpNewPassword secret2", "tap cpSaveButton");
 				Assert.Contains ("dialog: Passwords do not match!", screen);
-				screen = app.Do ("press OK", "type cpConfirmPassword secret2", "tap cpSaveButton");
-				Assert.StartsWith ("MainActivity", screen);
+				app.Do ("press OK", "type cpConfirmPassword secret2");
+				Assert.Contains ("dialog: There was a problem updating your password. Please try again later.", app.DoOffline ("tap cpSaveButton"));
+				screen = app.Do ("press OK", "tap cpSaveButton");
+				Assert.StartsWith ("ChangePasswordActivity", screen);
 				Assert.Contains ("dialog: Your password has been changed.", screen);
+				Assert.StartsWith ("MainActivity", app.Do ("press OK"));
 
-				screen = app.Do ("press OK", "tap btnChange", "type cpOldPassword secret2", "type cpNewPassword secret3", "type cpConfirmPassword secret3", "tap cpSaveButton");
+				screen = app.Do ("tap btnChange", "type cpOldPassword secret2", "type cpNewPassword secret3", "type cpConfirmPassword secret3", "tap cpSaveButton");
 				Assert.Contains ("dialog: Your password has been changed.", screen);
 				app.Do ("press OK", "tap btnLogout");
 				Assert.StartsWith ("MainActivity", app.Do ("type tbUserName " + user, "type tbPassword secret3", "tap btnSignIn"));
@@ -101,7 +108,7 @@ namespace Tests
 		{
 			using (var app = new App ()) {
 				app.SignUp (App.NewUser (), remember: true);
-				Assert.StartsWith ("LoginActivity", app.Do ("tab 3", "tap btnLogout"));
+				Assert.StartsWith ("LoginActivity", app.Do ("tab 3", "tap btnEdit", "type tbNameEdit someone", "tap btnLogout"));
 			}
 			using (var app = new App (newData: false))
 				Assert.StartsWith ("LoginActivity", app.Screen);

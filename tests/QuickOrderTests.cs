@@ -53,6 +53,9 @@ namespace Tests
 			using (var app = new App ()) {
 				app.SignUp (user);
 				app.AddCard ();
+				app.Do ("tab 0", "fix 38.5342 -77.0211", "tap btnCreate");
+				Assert.Contains ("dialog: Unable to create order. Please try again later.", app.DoOffline ("tap btnConfirmQuickOrder"));
+				app.Do ("press OK", "tap btnCancelQuickOrder");
 				var rid = app.PlaceQuickOrder (user);
 				Assert.StartsWith ("StatusActivity (Status)", app.Screen);
 				var order = App.Server.Orders.Single (o => o.Id == rid);

@@ -29,9 +29,14 @@ namespace Tests
 				var rid = app.PlaceQuickOrder (user);
 				app.Do ("tap btnReturn", "tab 2");
 				Expect (app, rid, "I", "", "", "No cab has been assigned to your order yet.", Cancel);
+				app.Do ("tap cancelButton");
+				var screen = app.DoOffline ("press Yes");
+				Assert.StartsWith ("MainActivity", screen);
+				Assert.DoesNotContain ("Cancelling order...", screen);
+				Assert.Equal ("I", App.Server.Orders.Single (o => o.Id == rid).Status);
 				Expect (app, rid, "A", "", "", "Currently searching for the closest available cab to your location.", Cancel);
 				Expect (app, rid, "H", "7", "", "The closest cab to your location has been located and will be dispatched shortly.", Cancel);
-				var screen = Expect (app, rid, "J", "42", "38.5301, -77.0199", "Your cab has been dispatched! It is on its way to your location. Your cab's number is: 42", Cancel, Driver);
+				screen = Expect (app, rid, "J", "42", "38.5301, -77.0199", "Your cab has been dispatched! It is on its way to your location. Your cab's number is: 42", Cancel, Driver);
 				Assert.Contains ("map FrameLayout map camera 38.5301, -77.0199 zoom 12; marker \"Cab Number: 42\" 38.5301, -77.0199", screen);
 				Expect (app, rid, "J", "42", "somewhere", "No response from server. reconnecting....", Cancel);
 				Expect (app, rid, "L", "42", "38.5320, -77.0205", "Enjoy the Ride, and have a safe trip!", Driver);
@@ -67,6 +72,11 @@ namespace Tests
 				Assert.Contains ("dialog: If you wish to cancel your order tap yes. You will not be charged a cancellation fee at this time. [Yes] [No]", app.Do ("tap btnCanOrder"));
 				app.Do ("press No");
 				Assert.Equal ("I", App.Server.Orders.Single (o => o.Id == rid).Status);
+				app.Do ("tap btnCanOrder");
+				screen = app.DoOffline ("press Yes");
+				Assert.StartsWith ("StatusActivity", screen);
+				Assert.DoesNotContain ("Cancelling order...", screen);
+				Assert.Equal ("I", App.Server.Orders.Single (o => o.Id == rid).Status);
 				Assert.Contains ("textInput EditText \"Cancelling order...\"", app.Do ("tap btnCanOrder", "press Yes"));
 				screen = app.Do ("wait 11");
 				Assert.Contains ("textInput EditText \"This order has been cancelled.\"", screen);
@@ -94,15 +104,17 @@ namespace Tests
 				Assert.Contains ("textInput EditText \"Your order has been completed, thank you for choosing ezTaxi!\"", screen);
 				Assert.Contains ("btnReview Button \"Review Ride\"\n", screen);
 
-				screen = app.Do ("tap btnReview", "rate review_rb_driverRating 4", "rate review_rb_carRating 5", "type review_et_comments Great ride", "tap review_button_submit");
-				Assert.StartsWith ("StatusActivity", screen);
+				app.Do ("tap btnReview", "rate review_rb_driverRating 4", "rate review_rb_carRating 5", "type review_et_comments Great ride");
+				Assert.Contains ("dialog: Sorry, could not post your review. Please try again later.", app.DoOffline ("tap review_button_submit"));
+				screen = app.Do ("press OK", "tap review_button_submit");
+				Assert.StartsWith ("ReviewActivity", screen);
 				Assert.Contains ("dialog: Thank you! Your review has been posted!", screen);
-				Assert.Contains ("btnReview Button \"Review Ride\" hidden", screen);
+				Assert.Contains ("btnReview Button \"Review Ride\" hidden", app.Do ("press OK"));
 				var review = App.Server.Orders.Single (o => o.Id == rid).Review;
 				Assert.Equal (new[] { "4", "5", "Great ride" }, new[] { "dr", "cr", "c" }.Select (p => review [p]));
 
 				App.Server.Dispatch (rid, "F", "42", "");
-				Assert.Contains ("textInput EditText \"Your cab arrived at your location but was unable to locate you. please call 555-555-0100 for more assitance.\"", app.Do ("press OK", "wait 11"));
+				Assert.Contains ("textInput EditText \"Your cab arrived at your location but was unable to locate you. please call 555-555-0100 for more assitance.\"", app.Do ("wait 11"));
 			}
 		}
 	}

@@ -356,7 +356,7 @@ namespace Android.App
 			Phone.Current.Show (this);
 		}
 
-		public void Hide ()
+		public void Dismiss ()
 		{
 			Phone.Current.Dismiss (this);
 		}
