@@ -551,7 +551,13 @@ namespace TelleTia.Android
             byte[] salt = new byte[16];
             using (var random = new RNGCryptoServiceProvider())
                 random.GetBytes(salt);
-            return Convert.ToBase64String(salt) + ":" + Convert.ToBase64String(new Rfc2898DeriveBytes(password, salt, hashIterations).GetBytes(32));
+            return Convert.ToBase64String(salt) + ":" + hashWithSalt(password, salt);
+        }
+
+        static string hashWithSalt(string password, byte[] salt)
+        {
+            using (var hash = new Rfc2898DeriveBytes(password, salt, hashIterations))
+                return Convert.ToBase64String(hash.GetBytes(32));
         }
 
         // A value without ':' was kept encrypted by an earlier version of the app.
@@ -561,7 +567,7 @@ namespace TelleTia.Android
             if (colon < 0)
                 return Encrypt(password) == stored;
             byte[] salt = Convert.FromBase64String(stored.Substring(0, colon));
-            return Convert.ToBase64String(new Rfc2898DeriveBytes(password, salt, hashIterations).GetBytes(32)) == stored.Substring(colon + 1);
+            return hashWithSalt(password, salt) == stored.Substring(colon + 1);
         }
         #endregion
         #region FaceID
