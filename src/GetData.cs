@@ -347,7 +347,7 @@ namespace TelleTia.Android
         {
             string dbName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "telletia.db3");
             SqliteConnection conn;
-            conn = new SqliteConnection("Data Source=" + dbName); ;
+            conn = new SqliteConnection("Data Source=" + dbName);
             conn.Open();
             using (var command = conn.CreateCommand())
             {
@@ -372,7 +372,7 @@ namespace TelleTia.Android
             List<string> resultList = new List<string>();
             string dbName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "telletia.db3");
             SqliteConnection conn;
-            conn = new SqliteConnection("Data Source=" + dbName); ;
+            conn = new SqliteConnection("Data Source=" + dbName);
             conn.Open();
             using (var command = conn.CreateCommand())
             {
@@ -401,7 +401,7 @@ namespace TelleTia.Android
             List<string> resultList = new List<string>();
             string dbName = System.IO.Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal), "telletia.db3");
             SqliteConnection conn;
-            conn = new SqliteConnection("Data Source=" + dbName); ;
+            conn = new SqliteConnection("Data Source=" + dbName);
             conn.Open();
             using (var command = conn.CreateCommand())
             {
@@ -429,37 +429,32 @@ namespace TelleTia.Android
         #region vehicleTypes
         public static string[] vehicleTypes()
         {
-            WebRequest GETURL;
-            WebResponse x;
-            StreamReader r;
+            WebRequest request;
+            WebResponse response;
+            StreamReader reader;
             StringBuilder sb = new StringBuilder();
-            Guid g = Guid.NewGuid();
-            string guid = g.ToString();
 
             string url = @"https://connect.example/vehicles.aspx?";
 
             sb.Append(url);
 
-            GETURL = WebRequest.Create(sb.ToString());
-            x = GETURL.GetResponse();
-            Stream stream = x.GetResponseStream();
-            r = new StreamReader(stream);
-            string getResponse = r.ReadToEnd();
-            r.Close();
-            x.Close();
+            request = WebRequest.Create(sb.ToString());
+            response = request.GetResponse();
+            Stream stream = response.GetResponseStream();
+            reader = new StreamReader(stream);
+            string responseData = reader.ReadToEnd();
+            reader.Close();
+            response.Close();
 
-            if (getResponse.Contains("Failed"))
+            if (responseData.Contains("Failed"))
             {
                 return null;
             }
 
-            string[] splitresult;
-            splitresult = getResponse.Split(',');
-
-            return splitresult;
+            return responseData.Split(',');
         }
         #endregion
-        #region encyrpt
+        #region encrypt
         public static byte[] TempBytes = new byte[100];
 
         public static string passPhrase = Encoding.UTF8.GetString(TempBytes, 14, 25) + Encoding.UTF8.GetString(TempBytes, 4, 14);
@@ -573,10 +568,9 @@ namespace TelleTia.Android
         #region FaceID
         public static string getFaceID(string cabNumber, string rid)
         {
-            WebRequest GETURL;
-            WebResponse x;
-            StreamReader r;
-            string getResponse;
+            WebRequest request;
+            WebResponse response;
+            StreamReader reader;
 
             StringBuilder sb = new StringBuilder();
 
@@ -587,17 +581,16 @@ namespace TelleTia.Android
             sb.Append("&R=" + rid);
             sb.Append("&U=" + LoginActivity.loggedinUser);
 
-            GETURL = WebRequest.Create(sb.ToString());
-            x = GETURL.GetResponse();
-            Stream stream = x.GetResponseStream();
-            r = new StreamReader(stream);
-            string response = r.ReadToEnd();
-            r.Close();
-            x.Close();
-            if (response.Contains("ID:"))
+            request = WebRequest.Create(sb.ToString());
+            response = request.GetResponse();
+            Stream stream = response.GetResponseStream();
+            reader = new StreamReader(stream);
+            string responseData = reader.ReadToEnd();
+            reader.Close();
+            response.Close();
+            if (responseData.Contains("ID:"))
             {
-                getResponse = getData(response, "ID:", ":ID");
-                return getResponse;
+                return getData(responseData, "ID:", ":ID");
             }
             else
             {
@@ -609,10 +602,9 @@ namespace TelleTia.Android
         #region getRecentOrder
         public static string getRecentOrder()
         {
-            WebRequest GETURL;
-            WebResponse x;
-            StreamReader r;
-            string getResponse;
+            WebRequest request;
+            WebResponse response;
+            StreamReader reader;
 
             StringBuilder sb = new StringBuilder();
 
@@ -621,17 +613,16 @@ namespace TelleTia.Android
             sb.Append(url);
             sb.Append("u=" + LoginActivity.loggedinUser);
 
-            GETURL = WebRequest.Create(sb.ToString());
-            x = GETURL.GetResponse();
-            Stream stream = x.GetResponseStream();
-            r = new StreamReader(stream);
-            string response = r.ReadToEnd();
-            r.Close();
-            x.Close();
-            if (response.Contains("RD:"))
+            request = WebRequest.Create(sb.ToString());
+            response = request.GetResponse();
+            Stream stream = response.GetResponseStream();
+            reader = new StreamReader(stream);
+            string responseData = reader.ReadToEnd();
+            reader.Close();
+            response.Close();
+            if (responseData.Contains("RD:"))
             {
-                getResponse = getData(response, "RD:", ":RD");
-                return getResponse;
+                return getData(responseData, "RD:", ":RD");
             }
             else
             {
@@ -642,51 +633,45 @@ namespace TelleTia.Android
 
         public static string getData(string response, string startCode, string endCode)
         {
-            string rightabove;
-            string subchunk = string.Empty;
-            string subchunkcont = string.Empty;
-
-            subchunkcont = response.Substring(response.IndexOf(startCode));
-            subchunk = response.Substring(response.IndexOf(endCode));
-            rightabove = response.Substring(response.IndexOf(startCode) + 3, subchunkcont.Length - 3 - subchunk.Length);
-            return rightabove;
+            string fromStart = response.Substring(response.IndexOf(startCode));
+            string fromEnd = response.Substring(response.IndexOf(endCode));
+            return response.Substring(response.IndexOf(startCode) + 3, fromStart.Length - 3 - fromEnd.Length);
         }
 
         #region UsaePay
 
         public static bool checkValidity(string ccNumber, string cvv, string expdate)
         {
-            WebRequest GETURL;
-            WebResponse x;
-            StreamReader r;
+            WebRequest request;
+            WebResponse response;
+            StreamReader reader;
         
 
-            string wholething = Encrypt(ccNumber + "," + expdate + "," + cvv );
+            string cardData = Encrypt(ccNumber + "," + expdate + "," + cvv );
 
             StringBuilder sb = new StringBuilder();
-            Guid g = Guid.NewGuid();
-            string guid = g.ToString();
+            string guid = Guid.NewGuid().ToString();
 
             string url = @"https://payments.example/vip-a.aspx?";
 
             sb.Append(url);
 
-            sb.Append("N=" + wholething);
+            sb.Append("N=" + cardData);
             sb.Append("&A=500");
             sb.Append("&lat=0.00");
             sb.Append("&lng=0.00");
             sb.Append("&tu=" + LoginActivity.loggedinUser);
             sb.Append("&U=" + guid);
 
-            GETURL = WebRequest.Create(sb.ToString());
-            x = GETURL.GetResponse();
-            Stream stream = x.GetResponseStream();
-            r = new StreamReader(stream);
-            string getResponse = r.ReadToEnd();
-            r.Close();
-            x.Close();
+            request = WebRequest.Create(sb.ToString());
+            response = request.GetResponse();
+            Stream stream = response.GetResponseStream();
+            reader = new StreamReader(stream);
+            string responseData = reader.ReadToEnd();
+            reader.Close();
+            response.Close();
 
-            if (getResponse.Contains("A:"))
+            if (responseData.Contains("A:"))
             {
                 return true;
             }
@@ -699,12 +684,10 @@ namespace TelleTia.Android
         public static string codeResults(string promotionCode)
         {
 
-            WebRequest GETURL;
-            WebResponse x;
-            StreamReader r;
+            WebRequest request;
+            WebResponse response;
+            StreamReader reader;
             StringBuilder sb = new StringBuilder();
-            Guid g = Guid.NewGuid();
-            string guid = g.ToString();
 
             string url = @"https://connect.example/promotion.aspx?";
 
@@ -712,14 +695,14 @@ namespace TelleTia.Android
             sb.Append("P=" + promotionCode);
             sb.Append("&U=" + LoginActivity.loggedinUser);
 
-            GETURL = WebRequest.Create(sb.ToString());
-            x = GETURL.GetResponse();
-            Stream stream = x.GetResponseStream();
-            r = new StreamReader(stream);
-            string getResponse = r.ReadToEnd();
-            r.Close();
-            x.Close();
-            return getResponse;
+            request = WebRequest.Create(sb.ToString());
+            response = request.GetResponse();
+            Stream stream = response.GetResponseStream();
+            reader = new StreamReader(stream);
+            string responseData = reader.ReadToEnd();
+            reader.Close();
+            response.Close();
+            return responseData;
         }
         #endregion
 
