@@ -23,13 +23,13 @@ namespace TelleTia.Android
 		CheckBox rbAutoLogin;
 		public static string loggedinUser, language = "english";
 		public static bool fromLogout, isAuth;
-		public static Activity loginActiviy;
+		public static Activity loginActivity;
 
 		protected override void OnCreate (Bundle bundle)
 		{
 			base.OnCreate (bundle);
 			SetContentView (Resource.Layout.activity_login);
-			loginActiviy = this;
+			loginActivity = this;
 			GetData.checkDatabase ();
 			loginButton = FindViewById<Button> (Resource.Id.btnSignIn);
 			registerButton = FindViewById<Button> (Resource.Id.btnRegister);
@@ -40,8 +40,8 @@ namespace TelleTia.Android
 			if (GetData.autoLoginUser () != null && fromLogout == false) {
 				loggedinUser = GetData.autoLoginUser ();
 				language = GetData.returnLang (loggedinUser);
-				Intent intent3 = new Intent (Application.Context, typeof(MainActivity));
-				StartActivity (intent3);
+				Intent intent = new Intent (Application.Context, typeof(MainActivity));
+				StartActivity (intent);
 			}
 
 
@@ -52,8 +52,8 @@ namespace TelleTia.Android
 					WebResponse response;
 					Stream datastream;
 					StreamReader reader;
-					string user = tbUserName.Text.ToString ();
-					string pass = tbPassword.Text.ToString ();
+					string user = tbUserName.Text;
+					string pass = tbPassword.Text;
 
 					StringBuilder builder = new StringBuilder ();
 					String TRConnect = "https://orders.cabservice.example/login.aspx?";
@@ -93,15 +93,15 @@ namespace TelleTia.Android
 						fromLogout = false;
 						language = GetData.returnLang (loggedinUser);
 
-						Intent intent3 = new Intent (Application.Context, typeof(MainActivity));
-						StartActivity (intent3);
+						Intent intent = new Intent (Application.Context, typeof(MainActivity));
+						StartActivity (intent);
 					} else {
-						AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
-						builder2.SetMessage ("Login Failed, please try again.");
-						builder2.SetNeutralButton ("OK", delegate {
+						AlertDialog.Builder errorBuilder = new AlertDialog.Builder (this);
+						errorBuilder.SetMessage ("Login Failed, please try again.");
+						errorBuilder.SetNeutralButton ("OK", delegate {
 						});
 						RunOnUiThread (() => {
-							builder2.Create ().Show ();
+							errorBuilder.Create ().Show ();
 						});
 						isAuth = false;
 					}
@@ -112,13 +112,13 @@ namespace TelleTia.Android
 			};
 
 			registerButton.Click += (d, e) => {
-				Intent intent3 = new Intent (Application.Context, typeof(RegisterActivity));
-				StartActivity (intent3);
+				Intent intent = new Intent (Application.Context, typeof(RegisterActivity));
+				StartActivity (intent);
 			};
 
 			forgotButton.Click += (d, e) => {
-				Intent intent3 = new Intent (Application.Context, typeof(ForgotPasswordActivity));
-				StartActivity (intent3);
+				Intent intent = new Intent (Application.Context, typeof(ForgotPasswordActivity));
+				StartActivity (intent);
 			};
 		}
 

@@ -121,8 +121,8 @@ namespace TelleTia.Android
 		{
 			this.Finish ();
 			// Closes the sign-in screen too, so back leaves the app instead of returning to it;
-			// this relies on loginActiviy having been set.
-			LoginActivity.loginActiviy.Finish ();
+			// this relies on loginActivity having been set.
+			LoginActivity.loginActivity.Finish ();
 		}
 	}
 }
