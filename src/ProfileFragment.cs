@@ -28,9 +28,9 @@ namespace TelleTia.Android
 		private TextView tvPhonenum;
 		private TextView tvEmail;
 		private TextView tvLang;
-		private RadioGroup rg1;
-		private RadioButton rb1;
-		private RadioButton rb2;
+		private RadioGroup languageGroup;
+		private RadioButton englishButton;
+		private RadioButton spanishButton;
 
 		public string defaultLanguage;
 		public ProfileFragment()
@@ -61,17 +61,17 @@ namespace TelleTia.Android
 			tvPhonenum = view.FindViewById<TextView>(Resource.Id.tvPhonenum);
 			tvEmail = view.FindViewById<TextView>(Resource.Id.tvEmail);
 			tvLang = view.FindViewById<TextView>(Resource.Id.tvLang);
-			rg1 = view.FindViewById<RadioGroup>(Resource.Id.radioGroup1);
-			rb1 = view.FindViewById<RadioButton>(Resource.Id.radio0);
-			rb2 = view.FindViewById<RadioButton>(Resource.Id.radio1);
+			languageGroup = view.FindViewById<RadioGroup>(Resource.Id.radioGroup1);
+			englishButton = view.FindViewById<RadioButton>(Resource.Id.radio0);
+			spanishButton = view.FindViewById<RadioButton>(Resource.Id.radio1);
 
 			getProfileData ();
 			tbUserName.Enabled = false;
 			tbPhoneNumber.Enabled = false;
 			tbEmailAddress.Enabled = false;
-			rg1.Enabled = false;
-			rb1.Enabled = false;
-			rb2.Enabled = false;
+			languageGroup.Enabled = false;
+			englishButton.Enabled = false;
+			spanishButton.Enabled = false;
 
 			if (LoginActivity.language == "spanish")
 			{
@@ -103,9 +103,9 @@ namespace TelleTia.Android
 				tbUserName.Enabled = false;
 				tbPhoneNumber.Enabled = false;
 				tbEmailAddress.Enabled = false;
-				rg1.Enabled = false;
-				rb1.Enabled = false;
-				rb2.Enabled = false;
+				languageGroup.Enabled = false;
+				englishButton.Enabled = false;
+				spanishButton.Enabled = false;
 				getProfileData();
 				cancelButton.Visibility = ViewStates.Invisible;
 			};
@@ -117,9 +117,9 @@ namespace TelleTia.Android
 					tbUserName.Enabled = true;
 					tbPhoneNumber.Enabled = true;
 					tbEmailAddress.Enabled = true;
-					rg1.Enabled = true;
-					rb1.Enabled = true;
-					rb2.Enabled = true;
+					languageGroup.Enabled = true;
+					englishButton.Enabled = true;
+					spanishButton.Enabled = true;
 					cancelButton.Visibility = ViewStates.Visible;
 				}else if (editButton.Text == "Editar Perfil")
 				{
@@ -127,24 +127,24 @@ namespace TelleTia.Android
 					tbUserName.Enabled = true;
 					tbPhoneNumber.Enabled = true;
 					tbEmailAddress.Enabled = true;
-					rg1.Enabled = true;
-					rb1.Enabled = true;
-					rb2.Enabled = true;
+					languageGroup.Enabled = true;
+					englishButton.Enabled = true;
+					spanishButton.Enabled = true;
 					cancelButton.Visibility = ViewStates.Visible;
 				}else{
 					System.Net.WebRequest myReq;
 					System.Net.WebResponse myResp;
 					System.IO.Stream resStream;
 					System.IO.StreamReader mytextReader;
-					string r = tbUserName.Text;
-					string x = tbPhoneNumber.Text;
-					string y = tbEmailAddress.Text;
+					string username = tbUserName.Text;
+					string phone = tbPhoneNumber.Text;
+					string email = tbEmailAddress.Text;
 					var sb = new System.Text.StringBuilder ();
 					string url = "https://connect.example/update.aspx?";
 					sb.Append (url);
-					sb.Append ("u=" + System.Net.WebUtility.UrlEncode (r));
-					sb.Append ("&n=" + System.Net.WebUtility.UrlEncode (x));
-					sb.Append ("&E=" + System.Net.WebUtility.UrlEncode (y));
+					sb.Append ("u=" + System.Net.WebUtility.UrlEncode (username));
+					sb.Append ("&n=" + System.Net.WebUtility.UrlEncode (phone));
+					sb.Append ("&E=" + System.Net.WebUtility.UrlEncode (email));
 					sb.Append ("&L=" + System.Net.WebUtility.UrlEncode (defaultLanguage));
 					// The request runs off the UI thread and its reply is handled back on it. A request
 					// that fails (no network, an error status) reads as an error.
@@ -164,25 +164,25 @@ namespace TelleTia.Android
 						}
 						activity.RunOnUiThread (() => {
 							if (responsetext.Contains ("Phone already exists")) {
-								var Dialog = new global::Android.App.AlertDialog.Builder (activity);
+								var builder = new global::Android.App.AlertDialog.Builder (activity);
 								if (LoginActivity.language == "spanish") {
-									Dialog.SetMessage ("El número de teléfono que tu ingresaste ya existe.");
+									builder.SetMessage ("El número de teléfono que tu ingresaste ya existe.");
 								} else {
-									Dialog.SetMessage ("The Phone Number you entered already exists.");
+									builder.SetMessage ("The Phone Number you entered already exists.");
 								}
-								Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+								builder.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
 								});
-								Dialog.Create ().Show ();
+								builder.Create ().Show ();
 							} else if (responsetext.Contains ("Email already exists")) {
-								var Dialog = new global::Android.App.AlertDialog.Builder (activity);
+								var builder = new global::Android.App.AlertDialog.Builder (activity);
 								if (LoginActivity.language == "spanish") {
-									Dialog.SetMessage ("El correo electrónico que tu ingresaste ya existe.");
+									builder.SetMessage ("El correo electrónico que tu ingresaste ya existe.");
 								} else {
-									Dialog.SetMessage ("The Email Address you entered already exists.");
+									builder.SetMessage ("The Email Address you entered already exists.");
 								}
-								Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+								builder.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
 								});
-								Dialog.Create ().Show ();
+								builder.Create ().Show ();
 							} else if (responsetext.Contains ("Update Successful")) {
 								saveProfileData ();
 								if (LoginActivity.language == "spanish")
@@ -194,9 +194,9 @@ namespace TelleTia.Android
 								tbUserName.Enabled = false;
 								tbPhoneNumber.Enabled = false;
 								tbEmailAddress.Enabled = false;
-								rg1.Enabled = false;
-								rb1.Enabled = false;
-								rb2.Enabled = false;
+								languageGroup.Enabled = false;
+								englishButton.Enabled = false;
+								spanishButton.Enabled = false;
 								cancelButton.Visibility = ViewStates.Invisible;
 								LoginActivity.language = defaultLanguage;
 								if (LoginActivity.language == "spanish")
@@ -206,15 +206,15 @@ namespace TelleTia.Android
 									lblResults.Text = "Profile Saved Successfully";
 								}
 							} else {
-								var Dialog = new global::Android.App.AlertDialog.Builder (activity);
+								var builder = new global::Android.App.AlertDialog.Builder (activity);
 								if (LoginActivity.language == "spanish") {
-									Dialog.SetMessage ("Hubo un error actualizando tu cuenta. Por favor inténtalo de nuevo más tarde.");
+									builder.SetMessage ("Hubo un error actualizando tu cuenta. Por favor inténtalo de nuevo más tarde.");
 								} else {
-									Dialog.SetMessage ("There was an error updating your account. please try again later.");
+									builder.SetMessage ("There was an error updating your account. please try again later.");
 								}
-								Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+								builder.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
 								});
-								Dialog.Create ().Show ();
+								builder.Create ().Show ();
 							}
 						});
 					}).Start ();
@@ -235,16 +235,16 @@ namespace TelleTia.Android
 				Activity.Finish();
 			};
 
-			rb1.Click += new EventHandler(RadioButtonClick);
-			rb2.Click += new EventHandler(RadioButtonClick);
+			englishButton.Click += new EventHandler(RadioButtonClick);
+			spanishButton.Click += new EventHandler(RadioButtonClick);
 
 			return view;
 		}
 
 		private void getProfileData()
 		{
-			string dpPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "telletia.db3");
-			SqliteConnection connection = new SqliteConnection("Data Source=" + dpPath);
+			string dbPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "telletia.db3");
+			SqliteConnection connection = new SqliteConnection("Data Source=" + dbPath);
 			connection.Open ();
 
 			using (var command = connection.CreateCommand ()) 
@@ -261,7 +261,7 @@ namespace TelleTia.Android
 					defaultLanguage = reader["language"].ToString();
 					if(defaultLanguage == "spanish")
 					{
-						rb2.Checked = true;
+						spanishButton.Checked = true;
 					}
 
 					connection.Close ();
@@ -275,8 +275,8 @@ namespace TelleTia.Android
 
 		private void saveProfileData()
 		{
-			string dpPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "telletia.db3");
-			SqliteConnection connection = new SqliteConnection("Data Source=" + dpPath);
+			string dbPath = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.MyDocuments), "telletia.db3");
+			SqliteConnection connection = new SqliteConnection("Data Source=" + dbPath);
 			connection.Open ();
 
 			using (var command = connection.CreateCommand ()) 
@@ -301,8 +301,8 @@ namespace TelleTia.Android
 
 		private void RadioButtonClick(object sender, EventArgs e)
 		{
-			RadioButton rb = (RadioButton)sender;
-			if (rb.Text == "Spanish")
+			RadioButton button = (RadioButton)sender;
+			if (button.Text == "Spanish")
 			{
 				defaultLanguage = "spanish";	
 			}else{

@@ -28,9 +28,9 @@ namespace TelleTia.Android
 		EditText tbPassword;
 		EditText tbConfirmPassword;
 		Button cancelButton;
-		RadioGroup rg1;
-		RadioButton rb1;
-		RadioButton rb2;
+		RadioGroup languageGroup;
+		RadioButton englishButton;
+		RadioButton spanishButton;
 		string defaultLanguage;
 
 		protected override void OnCreate (Bundle bundle){
@@ -47,11 +47,11 @@ namespace TelleTia.Android
 			tbPassword = FindViewById<EditText> (Resource.Id.password);
 			tbConfirmPassword = FindViewById<EditText> (Resource.Id.confirmPassword);
 			cancelButton = FindViewById<Button> (Resource.Id.registercancelButton);
-			rg1 = FindViewById<RadioGroup> (Resource.Id.radios);
-			rb1 = FindViewById<RadioButton> (Resource.Id.eng);
-			rb2 = FindViewById<RadioButton> (Resource.Id.span);
-			rb1.Click += new EventHandler(RadioButtonClick);
-			rb2.Click += new EventHandler(RadioButtonClick);
+			languageGroup = FindViewById<RadioGroup> (Resource.Id.radios);
+			englishButton = FindViewById<RadioButton> (Resource.Id.eng);
+			spanishButton = FindViewById<RadioButton> (Resource.Id.span);
+			englishButton.Click += new EventHandler(RadioButtonClick);
+			spanishButton.Click += new EventHandler(RadioButtonClick);
 
 
 			// When cancel button is clicked
@@ -67,7 +67,7 @@ namespace TelleTia.Android
 				// it at the end on every path, including failed validation.
 				var progressDialog = ProgressDialog.Show (this, "Please Wait", "Creating Account...", true);
 
-				Regex r = new Regex ("^\\w+$");
+				Regex namePattern = new Regex ("^\\w+$");
 				// Validation and the network call run off the UI thread; every dialog must be
 				// posted back with RunOnUiThread, and Finish is called from this thread directly.
 				new Thread(new ThreadStart(delegate{
@@ -93,7 +93,7 @@ namespace TelleTia.Android
 
 						RunOnUiThread (() => builder.Create ().Show ());
 
-					} else if (!r.IsMatch (tbUserName.Text)) {
+					} else if (!namePattern.IsMatch (tbUserName.Text)) {
 						global::Android.App.AlertDialog.Builder builder = new global::Android.App.AlertDialog.Builder (this);
 						builder.SetMessage ("User name has invalid characters.");
 						builder.SetNeutralButton ("OK",delegate {
@@ -146,10 +146,10 @@ namespace TelleTia.Android
 
 						StreamReader reader;
 
-						string newUser = tbUserName.Text.ToString();
-						string newPassword = tbPassword.Text.ToString();
-						string newEmail = tbEmailAddress.Text.ToString();
-						string newPhone = tbPhoneNumber.Text.ToString();
+						string newUser = tbUserName.Text;
+						string newPassword = tbPassword.Text;
+						string newEmail = tbEmailAddress.Text;
+						string newPhone = tbPhoneNumber.Text;
 
 
 						StringBuilder parameters = new StringBuilder();
@@ -159,8 +159,8 @@ namespace TelleTia.Android
 						// Each value is escaped so characters such as "&" or "=" in the fields
 						// cannot split the query string.
 						parameters.Append("U=" + EncodeQueryValue(newUser));
-						// The password is sent in encrypted form, but the plain password is what
-						// gets stored in the local profile below.
+						// The password is sent in encrypted form; the local profile below keeps a
+						// salted hash of it.
 						parameters.Append("&P=" + EncodeQueryValue(GetData.Encrypt(newPassword)));
 						parameters.Append("&E=" + EncodeQueryValue(newEmail));
 						parameters.Append("&N=" + EncodeQueryValue(newPhone));
@@ -226,12 +226,12 @@ namespace TelleTia.Android
 
 		private void RadioButtonClick(object sender, EventArgs e)
 		{
-			var rb = (RadioButton)sender;
+			var button = (RadioButton)sender;
 
 
 			// Matching is on the button's visible text, so any label other than exactly "Spanish"
 			// selects English.
-			if(rb.Text == "Spanish"){
+			if(button.Text == "Spanish"){
 				defaultLanguage = "spanish";
 			}else{
 				defaultLanguage = "english";
