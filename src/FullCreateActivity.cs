@@ -198,19 +198,19 @@ namespace TelleTia.Android
 								StatusActivity.sPhone = pNumber;
 								StatusActivity.fromOrder = true;
 								StatusActivity.fromQuick = false;
-								Intent intent3 = new Intent (Application.Context, typeof(StatusActivity));
-								StartActivity (intent3);
+								Intent intent = new Intent (Application.Context, typeof(StatusActivity));
+								StartActivity (intent);
 							} else {
-								AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
+								AlertDialog.Builder errorBuilder = new AlertDialog.Builder (this);
 								if (LoginActivity.language == "spanish") {
-									builder2.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
+									errorBuilder.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
 								} else {
-									builder2.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
+									errorBuilder.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
 								}
-								builder2.SetNeutralButton ("OK", delegate {
+								errorBuilder.SetNeutralButton ("OK", delegate {
 								});
 								RunOnUiThread (() => {
-									builder2.Create ().Show ();
+									errorBuilder.Create ().Show ();
 								});
 							}
 						}

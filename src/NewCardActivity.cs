@@ -22,7 +22,7 @@ namespace TelleTia.Android {
         Button backButton;
         TextView tvInfo;
 
-        public static bool updadtingCard = false;
+        public static bool updatingCard = false;
         public static bool isQuickCard = false;
 
         protected override void OnCreate (Bundle bundle) {
@@ -45,7 +45,7 @@ namespace TelleTia.Android {
             }
             backButton.Click += (sender, e) => {
                 isQuickCard = false;
-                updadtingCard = false;
+                updatingCard = false;
                 Finish();
             };
             addButton.Click += (object d, EventArgs e) => {
@@ -133,8 +133,8 @@ namespace TelleTia.Android {
                                 cmd.Parameters.AddWithValue("@username", LoginActivity.loggedinUser);
                                 try {
                                     cmd.ExecuteNonQuery();
-                                    if(updadtingCard == true) {
-                                        updadtingCard = false;
+                                    if(updatingCard == true) {
+                                        updatingCard = false;
                                         Finish();
                                     }
 											else if(isQuickCard == true) {

@@ -72,30 +72,29 @@ namespace TelleTia.Android
 
 			// The stored card is loaded once here and again in OnResume, so a card changed through
 			// the change-card screen shows on return.
-			using (var cmd1 = db.CreateCommand ()) {
-				cmd1.CommandText = "SELECT * FROM Profile where username = @username";
-				cmd1.Parameters.AddWithValue("@username", LoginActivity.loggedinUser);
+			using (var command = db.CreateCommand ()) {
+				command.CommandText = "SELECT * FROM Profile where username = @username";
+				command.Parameters.AddWithValue("@username", LoginActivity.loggedinUser);
 
 				try{
 					
-					SqliteDataReader sqlite_datareader1;
-					sqlite_datareader1 = cmd1.ExecuteReader ();
+					SqliteDataReader reader = command.ExecuteReader ();
 					// Read's result is not checked; with no profile row the column access throws,
 					// the catch closes the connection, and the card fields stay null.
-					sqlite_datareader1.Read ();
+					reader.Read ();
 					if (LoginActivity.language == "spanish") {
 						// Substring(12) keeps the digits after the twelfth, e.g. the last 4 of a
 						// 16-digit number; a number with fewer than 12 digits throws and lands in
 						// the catch.
-						cardButton.Text = "Usar tarjeta ********* " + GetData.Decrypt (sqlite_datareader1 ["cardnumber"].ToString ()).Substring (12);
+						cardButton.Text = "Usar tarjeta ********* " + GetData.Decrypt (reader ["cardnumber"].ToString ()).Substring (12);
 					} else {
-						cardButton.Text = "Use Card ********* " + GetData.Decrypt (sqlite_datareader1 ["cardnumber"].ToString ()).Substring (12);
+						cardButton.Text = "Use Card ********* " + GetData.Decrypt (reader ["cardnumber"].ToString ()).Substring (12);
 					}
 					// The card number is kept encrypted as stored; only the button text uses the
 					// decrypted value.
-					ccnum = sqlite_datareader1 ["cardnumber"].ToString ();
-					cvv = sqlite_datareader1["cvv"].ToString();
-					expdate = sqlite_datareader1["expdate"].ToString();
+					ccnum = reader ["cardnumber"].ToString ();
+					cvv = reader["cvv"].ToString();
+					expdate = reader["expdate"].ToString();
 					db.Close();
 
 
@@ -121,13 +120,13 @@ namespace TelleTia.Android
 					builder.Create ().Show ();
 
 				}else{
-					string cr = GetData.codeResults(tbCode.Text.Trim());
+					string codeResult = GetData.codeResults(tbCode.Text.Trim());
 
 					// The server result is compared against this exact phrase; any other reply is
 					// treated as a valid code and shown as its description.
-					if(cr != "Code not Valid"){
+					if(codeResult != "Code not Valid"){
 
-						lblCodeResults.Text = cr;
+						lblCodeResults.Text = codeResult;
 						lblCodeResults.SetTextColor (Color.Green);
 						// Once accepted, the field is locked so the applied code cannot change
 						// without leaving the screen.
@@ -142,7 +141,7 @@ namespace TelleTia.Android
 						FullCreateActivity.promoCode = tbCode.Text.Trim();
 
 						global::Android.App.AlertDialog.Builder builder = new global::Android.App.AlertDialog.Builder (this);
-						builder.SetMessage (cr);
+						builder.SetMessage (codeResult);
 						builder.SetNeutralButton ("OK",delegate {
 
 						});
@@ -151,7 +150,7 @@ namespace TelleTia.Android
 
 					}else{
 
-						lblCodeResults.Text = cr;
+						lblCodeResults.Text = codeResult;
 						lblCodeResults.SetTextColor (Color.Red);
 						global::Android.Views.InputMethods.InputMethodManager imm = (global::Android.Views.InputMethods.InputMethodManager)GetSystemService(Context.InputMethodService); 
 						imm.HideSoftInputFromWindow(this.CurrentFocus.WindowToken, global::Android.Views.InputMethods.HideSoftInputFlags.NotAlways); 
@@ -159,7 +158,7 @@ namespace TelleTia.Android
 
 
 						global::Android.App.AlertDialog.Builder builder = new global::Android.App.AlertDialog.Builder (this);
-						builder.SetMessage (cr);
+						builder.SetMessage (codeResult);
 						builder.SetNeutralButton ("OK",delegate {
 
 						});
@@ -199,7 +198,7 @@ namespace TelleTia.Android
 
 			changeButton.Click += delegate(object sender, EventArgs e) {
 				// Tells the card screen to update the existing card rather than add a first one.
-				NewCardActivity.updadtingCard = true;
+				NewCardActivity.updatingCard = true;
 				var newCardIntent = new Intent (global::Android.App.Application.Context, typeof(NewCardActivity));
 				StartActivity (newCardIntent);
 			};
@@ -213,23 +212,22 @@ namespace TelleTia.Android
 			var db = new SqliteConnection("Data Source=" + dbPath);
 			db.Open ();
 
-			using (var cmd1 = db.CreateCommand ()) {
-				cmd1.CommandText = "SELECT * FROM Profile where username = @username";
-				cmd1.Parameters.AddWithValue("@username", LoginActivity.loggedinUser);
+			using (var command = db.CreateCommand ()) {
+				command.CommandText = "SELECT * FROM Profile where username = @username";
+				command.Parameters.AddWithValue("@username", LoginActivity.loggedinUser);
 
 				try{
 
-					SqliteDataReader sqlite_datareader1;
-					sqlite_datareader1 = cmd1.ExecuteReader ();
-					sqlite_datareader1.Read ();
+					SqliteDataReader reader = command.ExecuteReader ();
+					reader.Read ();
 					if (LoginActivity.language == "spanish") {
-						cardButton.Text = "Usar tarjeta ********* " + GetData.Decrypt (sqlite_datareader1 ["cardnumber"].ToString ()).Substring (12);
+						cardButton.Text = "Usar tarjeta ********* " + GetData.Decrypt (reader ["cardnumber"].ToString ()).Substring (12);
 					} else {
-						cardButton.Text = "Use Card ********* " + GetData.Decrypt (sqlite_datareader1 ["cardnumber"].ToString ()).Substring (12);
+						cardButton.Text = "Use Card ********* " + GetData.Decrypt (reader ["cardnumber"].ToString ()).Substring (12);
 					}
-					ccnum = sqlite_datareader1 ["cardnumber"].ToString ();
-					cvv = sqlite_datareader1["cvv"].ToString();
-					expdate = sqlite_datareader1["expdate"].ToString();
+					ccnum = reader ["cardnumber"].ToString ();
+					cvv = reader["cvv"].ToString();
+					expdate = reader["expdate"].ToString();
 					db.Close();
 
 				}catch(System.Exception) {

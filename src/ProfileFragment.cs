@@ -89,7 +89,7 @@ namespace TelleTia.Android
 				
 			ccButton.Click += delegate {
 				var myIntent = new Intent (global::Android.App.Application.Context, typeof(NewCardActivity));
-				NewCardActivity.updadtingCard = true;
+				NewCardActivity.updatingCard = true;
 				StartActivity(myIntent);
 			};
 

@@ -77,16 +77,16 @@ namespace TelleTia.Android
 			};
 
 			confirmButton.Click += (d, e) => {
-				String msg, tit;
+				String message, title;
 				if (LoginActivity.language == "spanish") {
-					tit = "Por Favor Espera";
-					msg = "Creando Orden...";
+					title = "Por Favor Espera";
+					message = "Creando Orden...";
 				} else {
-					tit = "Please Wait";
-					msg = "Creating Order...";
+					title = "Please Wait";
+					message = "Creating Order...";
 				}
-				var progressDialog = ProgressDialog.Show (this, tit, msg, true);
-				Regex r = new Regex ("^\\w+$");
+				var progressDialog = ProgressDialog.Show (this, title, message, true);
+				Regex namePattern = new Regex ("^\\w+$");
 				new Thread (new ThreadStart (delegate {
 					// A request that fails (no network, an error status) leaves the order uncreated.
 					try {
@@ -116,7 +116,7 @@ namespace TelleTia.Android
 							RunOnUiThread (() => {
 								builder.Create ().Show ();
 							});	
-						} else if (!r.IsMatch (tbPassengerName.Text)) {
+						} else if (!namePattern.IsMatch (tbPassengerName.Text)) {
 							AlertDialog.Builder builder = new AlertDialog.Builder (this);
 							if (LoginActivity.language == "spanish") {
 								builder.SetMessage ("Nombre del pasajero tiene caracteres invalidos");
@@ -168,28 +168,26 @@ namespace TelleTia.Android
 							RunOnUiThread (() => {
 								builder.Create ().Show ();
 							});
-							NewCardActivity.updadtingCard = true;
-							Intent intent4 = new Intent (Application.Context, typeof(NewCardActivity));
-							StartActivity (intent4);
+							NewCardActivity.updatingCard = true;
+							Intent intent = new Intent (Application.Context, typeof(NewCardActivity));
+							StartActivity (intent);
 						} else {
 							WebRequest request;
 							WebResponse response;
 							Stream dataStream;
 							StreamReader reader;
-							String pickupAddress = tbAddress.Text.ToString ();
-							String pNumber = tbPhoneNumber.Text.ToString ();
-							String pName = tbPassengerName.Text.ToString ();
-							DateTime utc = DateTime.UtcNow;
-							DateTime cst = TimeZoneInfo.ConvertTime (utc, TimeZoneInfo.Utc, TimeZoneInfo.FindSystemTimeZoneById (TimeZoneInfo.Local.Id));
-							TimeSpan offset = TimeZoneInfo.FindSystemTimeZoneById (TimeZoneInfo.Local.Id).GetUtcOffset (cst);
-							cst = GetData.RoundUp (System.DateTime.Parse (cst.ToString ()), TimeSpan.FromMinutes (5));
+							String pickupAddress = tbAddress.Text;
+							String pNumber = tbPhoneNumber.Text;
+							String pName = tbPassengerName.Text;
+							DateTime puTime = TimeZoneInfo.ConvertTime (DateTime.UtcNow, TimeZoneInfo.Utc, TimeZoneInfo.FindSystemTimeZoneById (TimeZoneInfo.Local.Id));
+							puTime = GetData.RoundUp (System.DateTime.Parse (puTime.ToString ()), TimeSpan.FromMinutes (5));
 							StringBuilder builder = new StringBuilder ();
 							String TRConnect = "https://orders.cabservice.example/newres.aspx?";
 							builder.Append (TRConnect);
 							builder.Append ("a=" + Uri.EscapeDataString (pickupAddress));
 							builder.Append ("&p=" + Uri.EscapeDataString (pName));
 							builder.Append ("&n=" + Uri.EscapeDataString (pNumber));
-							builder.Append ("&t=" + Uri.EscapeDataString (cst.ToString ()));
+							builder.Append ("&t=" + Uri.EscapeDataString (puTime.ToString ()));
 							builder.Append ("&u=" + Uri.EscapeDataString (LoginActivity.loggedinUser ?? string.Empty));
 							builder.Append ("&vt=SEDAN");
 							builder.Append ("&pc=");
@@ -218,7 +216,7 @@ namespace TelleTia.Android
 										command.Parameters.AddWithValue ("@name", pName);
 										command.Parameters.AddWithValue ("@phone", pNumber);
 										command.Parameters.AddWithValue ("@puaddress", pickupAddress);
-										command.Parameters.AddWithValue ("@putime", cst);
+										command.Parameters.AddWithValue ("@putime", puTime);
 										try {
 											command.ExecuteNonQuery ();
 										} catch (Exception) {
@@ -229,21 +227,21 @@ namespace TelleTia.Android
 										StatusActivity.sPhone = pNumber;
 										StatusActivity.fromQuick = true;
 										StatusActivity.fromOrder = true;
-										Intent intent3 = new Intent (Application.Context, typeof(StatusActivity));
-										StartActivity (intent3);
+										Intent intent = new Intent (Application.Context, typeof(StatusActivity));
+										StartActivity (intent);
 									}
 								}
 							} else {
-								AlertDialog.Builder builder2 = new AlertDialog.Builder (this);
+								AlertDialog.Builder errorBuilder = new AlertDialog.Builder (this);
 								if (LoginActivity.language == "spanish") {
-									builder2.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
+									errorBuilder.SetMessage ("Incapaz de crear orden. Si ya tienes una orden para hoy, por favor cancela la primero.");
 								} else {
-									builder2.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
+									errorBuilder.SetMessage ("Unable to create order. If you already have an order for today, please cancel it first. Your address may not be in the area of service.");
 								}
-								builder2.SetNeutralButton ("OK", delegate {
+								errorBuilder.SetNeutralButton ("OK", delegate {
 								});
 								RunOnUiThread (() => {
-									builder2.Create ().Show ();
+									errorBuilder.Create ().Show ();
 								});
 							}
 						}
