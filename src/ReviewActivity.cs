@@ -24,8 +24,8 @@ namespace TelleTia.Android
 	{
 		private Button submitButton;		
 		private Button backButton;
-		private RatingBar ratingBar1;
-		private RatingBar ratingBar2;
+		private RatingBar driverRating;
+		private RatingBar carRating;
 		private EditText tbComments;
 		
 		/// <summary>
@@ -42,8 +42,8 @@ namespace TelleTia.Android
 			SetContentView (Resource.Layout.Review);	  
 			backButton = FindViewById<Button> (Resource.Id.facecard_button_back);
 			submitButton = FindViewById<Button> (Resource.Id.review_button_submit);		
-			ratingBar1 = FindViewById<RatingBar>(Resource.Id.review_rb_driverRating);
-			ratingBar2 = FindViewById<RatingBar>(Resource.Id.review_rb_carRating);
+			driverRating = FindViewById<RatingBar>(Resource.Id.review_rb_driverRating);
+			carRating = FindViewById<RatingBar>(Resource.Id.review_rb_carRating);
 			tbComments = FindViewById<EditText>(Resource.Id.review_et_comments);
 			
 			backButton.Click += delegate {
@@ -58,40 +58,40 @@ namespace TelleTia.Android
 				new Thread (new ThreadStart (delegate {
 					WebRequest request;
 					WebResponse response;
-					StreamReader sRead;
+					StreamReader reader;
 					
-					StringBuilder sbl = new StringBuilder();
+					StringBuilder sb = new StringBuilder();
 					
 					string url = "https://connect.example/Review.aspx?";
-					sbl.Append(url);
-					sbl.Append("&r=" + QueryValue(rid));
+					sb.Append(url);
+					sb.Append("&r=" + QueryValue(rid));
 								
-					sbl.Append("&u=" + QueryValue(LoginActivity.loggedinUser));
+					sb.Append("&u=" + QueryValue(LoginActivity.loggedinUser));
 					// Ratings are read from the views on the worker thread.
-					sbl.Append("&dr=" + QueryValue(ratingBar1.Rating.ToString()));
-					sbl.Append("&cr=" + QueryValue(ratingBar2.Rating.ToString()));
-					sbl.Append("&c=" + QueryValue(tbComments.Text.Trim()));
+					sb.Append("&dr=" + QueryValue(driverRating.Rating.ToString()));
+					sb.Append("&cr=" + QueryValue(carRating.Rating.ToString()));
+					sb.Append("&c=" + QueryValue(tbComments.Text.Trim()));
 		
-					string outtie;
+					string responseData;
 					// A request that fails (no network, an error status) reads as a review not posted.
 					try {
-						request = WebRequest.Create(sbl.ToString());
+						request = WebRequest.Create(sb.ToString());
 
 						response = request.GetResponse();
-						var left = response.GetResponseStream();
+						var stream = response.GetResponseStream();
 
-						sRead = new StreamReader(left);
+						reader = new StreamReader(stream);
 
-						outtie = sRead.ReadToEnd();
-						sRead.Close();
+						responseData = reader.ReadToEnd();
+						reader.Close();
 						response.Close();	
 					} catch (Exception) {
-						outtie = string.Empty;
+						responseData = string.Empty;
 					}
 											
 					// Success is detected only by this exact phrase in the response body; anything
 					// else shows the retry message.
-					if (outtie.Contains("Review Posted!")){
+					if (responseData.Contains("Review Posted!")){
 						AlertDialog.Builder builder = new AlertDialog.Builder(this);
 						builder.SetMessage("Thank you! Your review has been posted!");
 						// The screen closes once the message is read.

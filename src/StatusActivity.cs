@@ -119,7 +119,7 @@ namespace TelleTia.Android
 						Stream stream = resp.GetResponseStream();
 						StreamReader sr   = new StreamReader(stream);
 
-						string all = sr.ReadToEnd();
+						sr.ReadToEnd();
 						sr.Close();
 						resp.Close();
 					}catch(Exception){
@@ -255,16 +255,6 @@ namespace TelleTia.Android
 				// field.
 				string vid = getData(all,"CN:","CL:");
 				string cablocation = getData (all, "CL:", "ED:");
-				string nocab;
-
-				if(LoginActivity.language == "spanish")
-				{
-					nocab = "Ningún Taxi Encontrado";
-				}
-				else
-				{
-					nocab = "No Cabs Found";
-				}
 
 				double latitude = 0.0;
 				double longitude = 0.0;
@@ -335,12 +325,9 @@ namespace TelleTia.Android
 					btnReview.Visibility = ViewStates.Invisible;
 
 					//load the cab location from the server response.
-					string check1 = cablocation.Substring (0);
-					string check2 = cablocation.Substring (cablocation.IndexOf (", "));
-					latitude = Convert.ToDouble(cablocation.Substring(0,check1.Length-check2.Length));
+					string fromComma = cablocation.Substring (cablocation.IndexOf (", "));
+					latitude = Convert.ToDouble(cablocation.Substring(0,cablocation.Length-fromComma.Length));
 					longitude = Convert.ToDouble(cablocation.Substring(cablocation.IndexOf(", ")+2));
-
-					string title = "Your Cab";
 
 					//enable button to view driver.
 					btnDriver.Visibility = ViewStates.Visible;
@@ -349,25 +336,25 @@ namespace TelleTia.Android
 
 					//display updated location on map
 					LatLng latLng = new LatLng(latitude, longitude);
-					CameraPosition.Builder pos = CameraPosition.InvokeBuilder ();
-					pos.Target (latLng);
-					pos.Zoom (12f);
-					pos.Bearing (0);
-					pos.Tilt (10);
-					CameraPosition position = pos.Build ();
-					CameraUpdate cu = CameraUpdateFactory.NewCameraPosition (position);
+					CameraPosition.Builder builder = CameraPosition.InvokeBuilder ();
+					builder.Target (latLng);
+					builder.Zoom (12f);
+					builder.Bearing (0);
+					builder.Tilt (10);
+					CameraPosition cameraPosition = builder.Build ();
+					CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition (cameraPosition);
 
 					// The marker is added on each poll without removing the previous ones, so
 					// every position reported is kept on the map.
-					MapFragment maps = (MapFragment)FragmentManager.FindFragmentById (Resource.Id.Statusmap);
-					GoogleMap gMap = maps.Map;
-					MarkerOptions mark = new MarkerOptions ();
-					mark.SetPosition (latLng);
-					mark.SetTitle ("Cab Number: " + vid);
-					if (gMap != null) 
+					MapFragment mapFragment = (MapFragment)FragmentManager.FindFragmentById (Resource.Id.Statusmap);
+					GoogleMap map = mapFragment.Map;
+					MarkerOptions marker = new MarkerOptions ();
+					marker.SetPosition (latLng);
+					marker.SetTitle ("Cab Number: " + vid);
+					if (map != null) 
 					{
-						gMap.MoveCamera (cu);
-						gMap.AddMarker (mark);
+						map.MoveCamera (cameraUpdate);
+						map.AddMarker (marker);
 					}
 					
 				}
@@ -382,9 +369,8 @@ namespace TelleTia.Android
 					btnCancel.Visibility = ViewStates.Invisible;
 					btnReview.Visibility = ViewStates.Visible;
 
-					string check1 = cablocation.Substring (0);
-					string check2 = cablocation.Substring (cablocation.IndexOf (", "));
-					latitude = Convert.ToDouble(cablocation.Substring(0,check1.Length-check2.Length));
+					string fromComma = cablocation.Substring (cablocation.IndexOf (", "));
+					latitude = Convert.ToDouble(cablocation.Substring(0,cablocation.Length-fromComma.Length));
 					longitude = Convert.ToDouble(cablocation.Substring(cablocation.IndexOf(", ")+2));
 
 					// This overrides the visibility set a few lines earlier, so the review button

@@ -109,7 +109,7 @@ namespace TelleTia.Android
 
                                         strm = rsp.GetResponseStream();
                                         rdr = new StreamReader(strm);
-                                        String page = rdr.ReadToEnd();
+                                        rdr.ReadToEnd();
                                         rdr.Close();
                                         rsp.Close();
                                     }
@@ -231,17 +231,17 @@ namespace TelleTia.Android
                     // The reply is read as a chain of codes in this order: PA:, PT:, ST:, CN:,
                     // CL:, ED:. Each field ends where the next code starts, so reordering these
                     // calls changes nothing, but reordering the reply breaks them.
-                    String pa = getData(page, "PA:", "PT:");
-                    String pt = getData(page, "PT:", "ST:");
-                    String s = getData(page, "ST:", "CN:");
-                    String c = getData(page, "CN:", "CL:");
-                    String cord = getData(page, "CL:", "ED:");
+                    String pickupAddress = getData(page, "PA:", "PT:");
+                    String pickupTime = getData(page, "PT:", "ST:");
+                    String status = getData(page, "ST:", "CN:");
+                    String cabNumber = getData(page, "CN:", "CL:");
+                    String cabLocation = getData(page, "CL:", "ED:");
                     double cLat = 0;
                     double cLong = 0;
 
 
 
-                    if (s == "I")
+                    if (status == "I")
                     {
                         if (LoginActivity.language == "spanish")
                         {
@@ -256,7 +256,7 @@ namespace TelleTia.Android
                         btnCancel.Visibility = ViewStates.Visible;
                         btnReview.Visibility = ViewStates.Invisible;
                     }
-                    else if (s == "A")
+                    else if (status == "A")
                     {
                         if (LoginActivity.language == "spanish")
                         {
@@ -272,7 +272,7 @@ namespace TelleTia.Android
                         btnCancel.Visibility = ViewStates.Visible;
                         btnReview.Visibility = ViewStates.Invisible;
                     }
-                    else if (s == "Q")
+                    else if (status == "Q")
                     {
                         if (LoginActivity.language == "spanish")
                         {
@@ -287,7 +287,7 @@ namespace TelleTia.Android
                         btnReview.Visibility = ViewStates.Invisible;
                         btnDriver.Visibility = ViewStates.Invisible;
                     }
-                    else if (s == "H")
+                    else if (status == "H")
                     {
                         if (LoginActivity.language == "spanish")
                         {
@@ -303,35 +303,35 @@ namespace TelleTia.Android
                         btnCancel.Visibility = ViewStates.Visible;
                         btnReview.Visibility = ViewStates.Invisible;
                     }
-                    else if (s == "J")
+                    else if (status == "J")
                     {
                         if (LoginActivity.language == "spanish")
                         {
-                            textInput.Text = "¡Tú taxi ha sido despachado! Está en camino a tu locación. El número de tu taxi es: " + c;
+                            textInput.Text = "¡Tú taxi ha sido despachado! Está en camino a tu locación. El número de tu taxi es: " + cabNumber;
                             cancelMessage = "Un taxi ha sido ubicado para tu orden. Si deseas cancelar ahora presiona sí. La tarjeta enlazada con tu será cargada una cuota de cancelación de $5.";
                         }
                         else
                         {
-                            textInput.Text = "Your cab has been dispatched! It is on its way to your location. Your cab's number is: " + c;
+                            textInput.Text = "Your cab has been dispatched! It is on its way to your location. Your cab's number is: " + cabNumber;
                             cancelMessage = "A cab has been dispatched to your location. If you wish to cancel tap yes. The card linked to your account will be charged a $5 cancellation fee.";
                         }
 
                         btnCancel.Visibility = ViewStates.Visible;
                         btnReview.Visibility = ViewStates.Invisible;
-                        // cord is expected as "lat, long". cordLong keeps the ", " and everything
-                        // after it, so the difference in lengths gives the latitude's length.
+                        // cabLocation is expected as "lat, long". fromComma keeps the ", " and
+                        // everything after it, so the difference in lengths gives the latitude's
+                        // length.
                         // Example: "38.5, -77.0" has length 11 and ", -77.0" has length 7, so
-                        // latitude is the first 4 characters, "38.5". With no ", " in cord,
+                        // latitude is the first 4 characters, "38.5". With no ", " in cabLocation,
                         // IndexOf returns -1 and Substring throws.
-                        String cordLat = cord.Substring(0);
-                        String cordLong = cord.Substring(cord.IndexOf(", "));
+                        String fromComma = cabLocation.Substring(cabLocation.IndexOf(", "));
 
-                        cLat = Convert.ToDouble(cord.Substring(0, cordLat.Length - cordLong.Length));
+                        cLat = Convert.ToDouble(cabLocation.Substring(0, cabLocation.Length - fromComma.Length));
                         // The +2 skips the comma and the space after it.
-                        cLong = Convert.ToDouble(cord.Substring(cord.IndexOf(", ") + 2));
+                        cLong = Convert.ToDouble(cabLocation.Substring(cabLocation.IndexOf(", ") + 2));
 
                         btnDriver.Visibility = ViewStates.Visible;
-                        FaceCard.fcVid = c;
+                        FaceCard.fcVid = cabNumber;
                         LatLng locationCenter = new LatLng(cLat, cLong);
                         CameraPosition.Builder builder = CameraPosition.InvokeBuilder();
                         builder.Target(locationCenter);
@@ -342,22 +342,22 @@ namespace TelleTia.Android
                         CameraPosition cameraPosition = builder.Build();
                         CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition(cameraPosition);
                         // The map is looked up again on every tick instead of reusing statusMap.
-                        // mf.Map can be null, for example before the map is ready, and then the
-                        // camera and marker are skipped for this tick.
-                        MapFragment mf = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
-                        GoogleMap map = mf.Map;
-                        MarkerOptions heremarker = new MarkerOptions();
-                        heremarker.SetPosition(locationCenter);
-                        heremarker.SetTitle("Cab Number: "+c);
+                        // mapFragment.Map can be null, for example before the map is ready, and then
+                        // the camera and marker are skipped for this tick.
+                        MapFragment mapFragment = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
+                        GoogleMap map = mapFragment.Map;
+                        MarkerOptions marker = new MarkerOptions();
+                        marker.SetPosition(locationCenter);
+                        marker.SetTitle("Cab Number: "+cabNumber);
                         if (map != null)
                         {
                             map.MoveCamera(cameraUpdate);
                             // A new marker is added on every ten-second tick without removing the
                             // old ones.
-                            map.AddMarker(heremarker);
+                            map.AddMarker(marker);
                         }
                     }
-                    else if (s == "L")
+                    else if (status == "L")
                     {
                         if (LoginActivity.language == "spanish")
                         {
@@ -371,16 +371,15 @@ namespace TelleTia.Android
                         btnCancel.Visibility = ViewStates.Invisible;
                         btnReview.Visibility = ViewStates.Invisible;
                         // Same "lat, long" parsing as in the dispatched state.
-                        String cordLat = cord.Substring(0);
-                        String cordLong = cord.Substring(cord.IndexOf(", "));
+                        String fromComma = cabLocation.Substring(cabLocation.IndexOf(", "));
 
-                        cLat = Convert.ToDouble(cord.Substring(0, cordLat.Length - cordLong.Length));
-                        cLong = Convert.ToDouble(cord.Substring(cord.IndexOf(", ") + 2));
+                        cLat = Convert.ToDouble(cabLocation.Substring(0, cabLocation.Length - fromComma.Length));
+                        cLong = Convert.ToDouble(cabLocation.Substring(cabLocation.IndexOf(", ") + 2));
 
 
                         btnReview.Visibility = ViewStates.Invisible;
                         btnDriver.Visibility = ViewStates.Visible;
-                        FaceCard.fcVid = c;
+                        FaceCard.fcVid = cabNumber;
                         LatLng locationCenter = new LatLng(cLat, cLong);
                         CameraPosition.Builder builder = CameraPosition.InvokeBuilder();
                         builder.Target(locationCenter);
@@ -389,18 +388,18 @@ namespace TelleTia.Android
                         builder.Tilt(10);
                         CameraPosition cameraPosition = builder.Build();
                         CameraUpdate cameraUpdate = CameraUpdateFactory.NewCameraPosition(cameraPosition);
-                        MapFragment mf = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
-                        GoogleMap map = mf.Map;
-                        MarkerOptions heremarker = new MarkerOptions();
-                        heremarker.SetPosition(locationCenter);
-                        heremarker.SetTitle("Cab Number: "+c);
+                        MapFragment mapFragment = (MapFragment)FragmentManager.FindFragmentById(Resource.Id.map);
+                        GoogleMap map = mapFragment.Map;
+                        MarkerOptions marker = new MarkerOptions();
+                        marker.SetPosition(locationCenter);
+                        marker.SetTitle("Cab Number: "+cabNumber);
                         if (map != null)
                         {
                             map.MoveCamera(cameraUpdate);
-                            map.AddMarker(heremarker);
+                            map.AddMarker(marker);
                         }
                     }
-                    else if (s == "O")
+                    else if (status == "O")
                     {
                         if (LoginActivity.language == "spanish")
                         {
@@ -415,7 +414,7 @@ namespace TelleTia.Android
                         if (isReviewed == false)
                         {
                             btnReview.Visibility = ViewStates.Visible;
-                            vid = c;
+                            vid = cabNumber;
                         }
                         else
                         {
@@ -425,7 +424,7 @@ namespace TelleTia.Android
                         btnCancel.Visibility = ViewStates.Invisible;
                         btnDriver.Visibility = ViewStates.Invisible;
                     }
-                    else if (s == "F")
+                    else if (status == "F")
                     {
                         if (LoginActivity.language == "spanish")
                         {
