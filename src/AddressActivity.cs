@@ -86,7 +86,7 @@ namespace TelleTia.Android
 				};
 							
 											
-				locMgr = global::Android.App.Application.Context.GetSystemService ("location") as LocationManager;
+				locMgr = global::Android.App.Application.Context.GetSystemService (Context.LocationService) as LocationManager;
 
 				string provider = LocationManager.GpsProvider;
 				
@@ -288,23 +288,21 @@ namespace TelleTia.Android
 		public string[] getAddresses(string input) {
 			// Null input becomes empty, and escaping keeps spaces, '&' and similar from breaking
 			// the query string.
-			string potato = Uri.EscapeDataString(input ?? string.Empty);
+			string escapedInput = Uri.EscapeDataString(input ?? string.Empty);
 			
-			XDocument potatoX = XDocument.Load("https://maps.googleapis.com/maps/api/place/autocomplete/xml?input=" + potato + "&types=geocode&location=38.5342,-77.0211&radius=50000&sensor=false&key=YOUR_GOOGLE_PLACES_API_KEY");
+			XDocument doc = XDocument.Load("https://maps.googleapis.com/maps/api/place/autocomplete/xml?input=" + escapedInput + "&types=geocode&location=38.5342,-77.0211&radius=50000&sensor=false&key=YOUR_GOOGLE_PLACES_API_KEY");
 			
-			var descrip = potatoX.Descendants("description");
-			List<string> forAuto = new List<string>();
+			var elements = doc.Descendants("description");
+			List<string> list = new List<string>();
 			
-			foreach (XElement des in descrip) {	
-					if (des.Value != null){			
-						forAuto.Add(des.Value);
+			foreach (XElement item in elements) {	
+					if (item.Value != null){			
+						list.Add(item.Value);
 					}else {
-						forAuto.Add("test");
+						list.Add("test");
 					}
 			}
-			string[] farray = forAuto.ToArray();
-		
-			return farray;
+			return list.ToArray();
 		}
 		
 		

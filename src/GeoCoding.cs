@@ -28,7 +28,6 @@ namespace TelleTia.Android
 			WebRequest req;
 			WebResponse resp;
 			StreamReader sr;
-			Uri uri;
 
 			StringBuilder sb = new StringBuilder();
 			sb.Append("https://maps.googleapis.com/maps/api/geocode/xml?latlng=");
@@ -37,7 +36,6 @@ namespace TelleTia.Android
 
 
 
-			uri = new Uri(sb.ToString());
 			req  = WebRequest.Create(sb.ToString());
 			resp = req.GetResponse();
 			Stream stream = resp.GetResponseStream();
@@ -73,14 +71,12 @@ namespace TelleTia.Android
 			WebRequest req;
 			WebResponse resp;
 			StreamReader sr;
-			Uri uri;
 
 			StringBuilder sb = new StringBuilder();
 			sb.Append("https://maps.googleapis.com/maps/api/geocode/xml?address=");
 			sb.Append(address);
 			sb.Append("&sensor=true");
 
-			uri = new Uri(sb.ToString());
 			req  = WebRequest.Create(sb.ToString());
 			resp = req.GetResponse();
 			Stream stream = resp.GetResponseStream();
@@ -114,14 +110,12 @@ namespace TelleTia.Android
 			WebRequest req;
 			WebResponse resp;
 			StreamReader sr;
-			Uri uri;
 
 			StringBuilder sb = new StringBuilder();
 			sb.Append("https://maps.googleapis.com/maps/api/geocode/xml?address=");
 			sb.Append(address);
 			sb.Append("&sensor=true");
 
-			uri = new Uri(sb.ToString());
 			req  = WebRequest.Create(sb.ToString());
 			resp = req.GetResponse();
 			Stream stream = resp.GetResponseStream();

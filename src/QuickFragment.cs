@@ -70,16 +70,16 @@ namespace TelleTia.Android
 			if(locMgr.IsProviderEnabled(locationProvider)){
 				locMgr.RequestLocationUpdates(locationProvider, 2000, 1, this);
 			}else{
-				var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
+				var builder = new global::Android.App.AlertDialog.Builder (this.Activity);
 				if (LoginActivity.language == "english") {
-				Dialog.SetMessage (locationProvider + " is not available. Please ensure location services are enabled.");
+				builder.SetMessage (locationProvider + " is not available. Please ensure location services are enabled.");
 				}else if (LoginActivity.language == "spanish") {
-				Dialog.SetMessage (locationProvider + " no está disponible. Por favor asegurar que servicios de locación sean permitidos.");
+				builder.SetMessage (locationProvider + " no está disponible. Por favor asegurar que servicios de locación sean permitidos.");
 				}
 
-				Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+				builder.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
 				});
-				Dialog.Create ().Show ();						}
+				builder.Create ().Show ();						}
 
 			createButton.Click += delegate {
 				if (addressText.Text.Length > 0)
@@ -95,15 +95,15 @@ namespace TelleTia.Android
 					}
 
 				}else{
-					var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
+					var builder = new global::Android.App.AlertDialog.Builder (this.Activity);
 					if (LoginActivity.language == "english") {
-						Dialog.SetMessage ("Please enter an address.");
+						builder.SetMessage ("Please enter an address.");
 					}else if (LoginActivity.language == "spanish"){
-						Dialog.SetMessage ("Por favor ingresar dirección.");
+						builder.SetMessage ("Por favor ingresar dirección.");
 					}
-					Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+					builder.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
 					});
-					Dialog.Create ().Show ();
+					builder.Create ().Show ();
 				}
 
 			};
@@ -152,8 +152,7 @@ namespace TelleTia.Android
 					list.Add("test");
 				}
 			}
-			var finalarray = list.ToArray ();
-			return finalarray;
+			return list.ToArray ();
 		}
 
 		public override void OnResume(){
@@ -173,7 +172,7 @@ namespace TelleTia.Android
 		public void OnStatusChanged(string provider, Availability status, Bundle extras){
 		}
 		public void OnLocationChanged(Location location){
-			double myLocation = location.Speed;
+			double speed = location.Speed;
 			oldLat = currentLat;
 			oldLong = currentLong;
 			currentLat = location.Latitude.ToString ();
@@ -182,7 +181,7 @@ namespace TelleTia.Android
 			addressText.Text = GeoCoding.getAddress (location.Latitude.ToString (), location.Longitude.ToString ());
 			fromLocation = false;
 			try{
-				if (myLocation < 5 && (GeoCoding.GetDistance(System.Convert.ToDecimal(currentLat), System.Convert.ToDecimal(currentLong), System.Convert.ToDecimal(oldLat), System.Convert.ToDecimal(oldLong))) > System.Convert.ToDecimal(.01) ){
+				if (speed < 5 && (GeoCoding.GetDistance(System.Convert.ToDecimal(currentLat), System.Convert.ToDecimal(currentLong), System.Convert.ToDecimal(oldLat), System.Convert.ToDecimal(oldLong))) > System.Convert.ToDecimal(.01) ){
 					LatLng latLng = new LatLng(location.Latitude, location.Longitude) ;
 					CameraPosition.Builder builder = CameraPosition.InvokeBuilder ();
 					builder.Target (latLng);
