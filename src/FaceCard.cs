@@ -18,7 +18,7 @@ namespace TelleTia.Android
 	[Activity (Label = "ezTaxi", MainLauncher = false, Icon = "@drawable/icon", ScreenOrientation = ScreenOrientation.Portrait)]			
 	public class FaceCard : Activity
 	{
-		private ImageView imageView1;
+		private ImageView faceImage;
 		private Button backButton;
 		public static string fcVid;
 		public static string fcRid;
@@ -29,7 +29,7 @@ namespace TelleTia.Android
 			 
 			SetContentView (Resource.Layout.FaceCard);
 
-			imageView1 = FindViewById<ImageView>(Resource.Id.facecard_iv_image);	  
+			faceImage = FindViewById<ImageView>(Resource.Id.facecard_iv_image);	  
 			backButton = FindViewById<Button>(Resource.Id.facecard_button_back);	 
 					
 			try {
@@ -37,7 +37,7 @@ namespace TelleTia.Android
 				// than closing the screen.
 				string completeUrl = "http://facecards.example/" + GetData.getFaceID(fcVid, fcRid) + ".png";
 				Bitmap bitmap = GetImageBitmapFromUrl(completeUrl);
-				imageView1.SetImageBitmap(bitmap);
+				faceImage.SetImageBitmap(bitmap);
 			}catch (Exception e){
 			}
 			

@@ -18,7 +18,7 @@ namespace TelleTia.Android
 		Button tbNewToAddress;
 		Button tbPreviousToAddress;
 		EditText tbAdditional;
-		ListView listview1;
+		ListView vehicleList;
 		Button nextButton;
 		Button backButton;
 		/// <summary>
@@ -41,7 +41,7 @@ namespace TelleTia.Android
 			tbNewToAddress = FindViewById<Button> (Resource.Id.txtNewToAddress);
 			tbPreviousToAddress = FindViewById<Button> (Resource.Id.txtPreviousToAddress);
 			tbAdditional = FindViewById<EditText> (Resource.Id.txtAdditional);
-			listview1 = FindViewById<ListView> (Resource.Id.listview1);
+			vehicleList = FindViewById<ListView> (Resource.Id.listview1);
 			nextButton = FindViewById<Button> (Resource.Id.buttonNext);
 			backButton = FindViewById<Button> (Resource.Id.backButton);
 
@@ -50,9 +50,9 @@ namespace TelleTia.Android
 
 			// Selection is single-choice; vehicleType stays at its previous value until an item is
 			// tapped.
-			listview1.Adapter = new ArrayAdapter (this,Resource.Layout.vehicletypes, GetData.vehicleTypes ());
-			listview1.ChoiceMode = ChoiceMode.Single;
-			listview1.ItemClick += listview_ItemClick;
+			vehicleList.Adapter = new ArrayAdapter (this,Resource.Layout.vehicletypes, GetData.vehicleTypes ());
+			vehicleList.ChoiceMode = ChoiceMode.Single;
+			vehicleList.ItemClick += listview_ItemClick;
 
 			// The address screen returns its result through static fields; the flags say which box
 			// the entered address belongs to.
@@ -139,8 +139,8 @@ namespace TelleTia.Android
 		// Get the ListView Item
 		void listview_ItemClick (object sender, AdapterView.ItemClickEventArgs e)
 		{
-			var listviewValue = listview1.GetItemAtPosition (e.Position);
-			vehicleType = listviewValue.ToString ();
+			var item = vehicleList.GetItemAtPosition (e.Position);
+			vehicleType = item.ToString ();
 		}
 
 

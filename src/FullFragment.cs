@@ -44,18 +44,18 @@ namespace TelleTia.Android
 			nextButton.Click += delegate {
 				if(tbUserName.Text == string.Empty)
 				{
-					var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
-					Dialog.SetMessage ("Please enter a name.");
-					Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+					var builder = new global::Android.App.AlertDialog.Builder (this.Activity);
+					builder.SetMessage ("Please enter a name.");
+					builder.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
 					});
-					Dialog.Create ().Show ();
+					builder.Create ().Show ();
 
 				} else if (tbPhoneNumber.Text.Length < 10 || tbPhoneNumber.Text.Length > 10) {
-					var Dialog = new global::Android.App.AlertDialog.Builder (this.Activity);
-					Dialog.SetMessage ("Your phone number must be 10 digits long.(please include area code)");
-					Dialog.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
+					var builder = new global::Android.App.AlertDialog.Builder (this.Activity);
+					builder.SetMessage ("Your phone number must be 10 digits long.(please include area code)");
+					builder.SetNeutralButton ("OK", delegate (object sender, DialogClickEventArgs e) {
 					});
-					Dialog.Create ().Show ();
+					builder.Create ().Show ();
 				} else {
 					FullCreateActivity.fullPassengerName = tbUserName.Text;
 					FullCreateActivity.fullPassengerNumber = tbPhoneNumber.Text;

@@ -31,7 +31,7 @@ namespace TelleTia.Android
 		Button tbNewToAddress;
 		Button tbPreviousToAddress;
 		EditText tbAdditional;
-		ListView listview1;
+		ListView vehicleList;
 		Button nextButton;
 		Button backButton;
 		TextView tvVehicle;
@@ -63,16 +63,16 @@ namespace TelleTia.Android
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container,
 			Bundle savedInstanceState)
 		{
-			var r = inflater.Inflate(Resource.Layout.fullres, container, false);
+			var view = inflater.Inflate(Resource.Layout.fullres, container, false);
 
-			tbNewAddress = r.FindViewById<Button>(Resource.Id.tbNewFromAddress);
-			tbPreviousAddress = r.FindViewById<Button>(Resource.Id.tbPreviousFromAddress);
-			tbNewToAddress = r.FindViewById<Button>(Resource.Id.tbNewToAddress);
-			tbPreviousToAddress = r.FindViewById<Button>(Resource.Id.tbPreviousToAddress);
-			tbAdditional = r.FindViewById<EditText>(Resource.Id.tbSpecial);
-			listview1 = r.FindViewById<ListView>(Resource.Id.listview1);
-			nextButton = r.FindViewById<Button>(Resource.Id.nextButton);
-			tvVehicle = r.FindViewById<TextView> (Resource.Id.tvVehicleType);
+			tbNewAddress = view.FindViewById<Button>(Resource.Id.tbNewFromAddress);
+			tbPreviousAddress = view.FindViewById<Button>(Resource.Id.tbPreviousFromAddress);
+			tbNewToAddress = view.FindViewById<Button>(Resource.Id.tbNewToAddress);
+			tbPreviousToAddress = view.FindViewById<Button>(Resource.Id.tbPreviousToAddress);
+			tbAdditional = view.FindViewById<EditText>(Resource.Id.tbSpecial);
+			vehicleList = view.FindViewById<ListView>(Resource.Id.listview1);
+			nextButton = view.FindViewById<Button>(Resource.Id.nextButton);
+			tvVehicle = view.FindViewById<TextView> (Resource.Id.tvVehicleType);
 
 
 			Intent addressIntent = new Intent (global::Android.App.Application.Context, typeof(AddressActivity));
@@ -81,10 +81,10 @@ namespace TelleTia.Android
 
 			// Single-choice mode lets the list mark the chosen vehicle. The selection is stored
 			// through ItemClick, not read back from the list.
-			listview1.Adapter = new ArrayAdapter(this.Activity, global::Android.Resource.Layout.SimpleListItemSingleChoice, GetData.vehicleTypes());
-			listview1.ChoiceMode = ChoiceMode.Single;
+			vehicleList.Adapter = new ArrayAdapter(this.Activity, global::Android.Resource.Layout.SimpleListItemSingleChoice, GetData.vehicleTypes());
+			vehicleList.ChoiceMode = ChoiceMode.Single;
 
-			listview1.ItemClick += listview_ItemClick;
+			vehicleList.ItemClick += listview_ItemClick;
 
 			// On first creation these are usually null, so the buttons start empty until OnResume
 			// fills them.
@@ -205,7 +205,7 @@ namespace TelleTia.Android
 			};
 
 
-			return r;
+			return view;
 
 		}
 
@@ -213,9 +213,9 @@ namespace TelleTia.Android
 		{
 
 			// This holds the adapter item, not an index; its string form becomes the vehicle type.
-			var position = listview1.GetItemAtPosition (e.Position);
+			var item = vehicleList.GetItemAtPosition (e.Position);
 
-			vehicleType = position.ToString ();
+			vehicleType = item.ToString ();
 
 		}
 			
